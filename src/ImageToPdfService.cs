@@ -1,0 +1,52 @@
+namespace obletec.Pdf.Common
+{
+    using Syncfusion.Licensing;
+    using System.Diagnostics;
+
+    public class ImageToPdfService
+    {
+        private DataObjects.ImageToPdf.JobOptions _Image2PDFJobOptions = null;
+
+        public ImageToPdfService()
+        {
+            SyncfusionLicenseProvider.RegisterLicense("YOUR-SYNCFUSION-LICENSE-KEY");
+        }
+        public ImageToPdfService(DataObjects.ImageToPdf.JobOptions options) : this()
+        {
+            _Image2PDFJobOptions = options;
+        }
+
+        public async Task<DataObjects.ImageToPdf.ConvertResult> StartConvertionAsync()
+        {
+            Stopwatch swStopwatch = new Stopwatch();
+            swStopwatch.Start();
+            DataObjects.ImageToPdf.ConvertResult result = new DataObjects.ImageToPdf.ConvertResult();
+            try
+            {
+                if (_Image2PDFJobOptions == null)
+                    throw new ArgumentNullException("PDFtoImageJobOptions");
+
+                ImageToPdf.ImageToPdf com = new ImageToPdf.ImageToPdf();
+                result.File = await com.ConvertImagesToPDFAsync(_Image2PDFJobOptions);
+            }
+            catch (Exception ex)
+            {
+                result = new DataObjects.ImageToPdf.ConvertResult()
+                {
+                    ExceptionMessage = ex.Message 
+                                        + Environment.NewLine
+                                        + "************* STACK *************"
+                                        + Environment.NewLine
+                                        + ex.StackTrace
+                };
+            }
+            finally
+            {
+                swStopwatch.Stop();
+                result.ProcessingTimeInMilliseconds = swStopwatch.ElapsedMilliseconds;
+            }
+            return result;
+
+        }
+    }
+}

@@ -1,0 +1,28 @@
+namespace obletec.Pdf.Common.Pdfium
+{
+    using global::PdfiumViewer;
+
+    internal static class Resolver
+    {
+        internal static void PdfiumResolver_Resolve(object sender, PdfiumResolveEventArgs e)
+        {
+            // Needed because of: 
+            // '..'.....pdfium.dll geladen werden konnte oder eine Abhängigkeit fehlt. Weitere Informationen finden Sie im Abschnitt "Hilfe und Support".
+            var isAzure = !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("WEBSITE_INSTANCE_ID"));
+            if (!isAzure)
+            {
+                if (Environment.Is64BitOperatingSystem)
+                    e.PdfiumFileName = @"C:\work\obletec\365obletec Pdf\Pdfium-Native\x64\pdfium.dll";
+                else
+                    e.PdfiumFileName = @"C:\work\obletec\365obletec Pdf\Pdfium-Native\x86\pdfium.dll";
+            }
+            else
+            {
+                if (Environment.Is64BitOperatingSystem)
+                    e.PdfiumFileName = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "runtimes", "win-x64", "native", "pdfium.dll");
+                else
+                    e.PdfiumFileName = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "runtimes", "win-x86", "native", "pdfium.dll");
+            }
+        }
+    }
+}
