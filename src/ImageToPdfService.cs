@@ -5,22 +5,22 @@ namespace obletec.Pdf.Common
 
     public class ImageToPdfService
     {
-        private DataObjects.ImageToPdf.JobOptions _Image2PDFJobOptions = null;
+        private obletec.Pdf.DataObjects.ImageToPdf.JobOptions _Image2PDFJobOptions = null;
 
         public ImageToPdfService()
         {
             SyncfusionLicenseProvider.RegisterLicense("YOUR-SYNCFUSION-LICENSE-KEY");
         }
-        public ImageToPdfService(DataObjects.ImageToPdf.JobOptions options) : this()
+        public ImageToPdfService(obletec.Pdf.DataObjects.ImageToPdf.JobOptions options) : this()
         {
             _Image2PDFJobOptions = options;
         }
 
-        public async Task<DataObjects.ImageToPdf.ConvertResult> StartConvertionAsync()
+        public async Task<obletec.Pdf.DataObjects.ImageToPdf.ConvertResult> StartConvertionAsync()
         {
             Stopwatch swStopwatch = new Stopwatch();
             swStopwatch.Start();
-            DataObjects.ImageToPdf.ConvertResult result = new DataObjects.ImageToPdf.ConvertResult();
+            obletec.Pdf.DataObjects.ImageToPdf.ConvertResult result = new obletec.Pdf.DataObjects.ImageToPdf.ConvertResult();
             try
             {
                 if (_Image2PDFJobOptions == null)
@@ -31,7 +31,7 @@ namespace obletec.Pdf.Common
             }
             catch (Exception ex)
             {
-                result = new DataObjects.ImageToPdf.ConvertResult()
+                result = new obletec.Pdf.DataObjects.ImageToPdf.ConvertResult()
                 {
                     ExceptionMessage = ex.Message 
                                         + Environment.NewLine

@@ -354,7 +354,7 @@ namespace obletec.Pdf.Common
 
             // The conformance level can only be chosen in the constructor, which is why the
             // document is created here before attachments are added.
-            var pdf = new PdfDocument(documentSettings.ConformanceLevel);
+            var pdf = new PdfDocument((PdfConformanceLevel)documentSettings.ConformanceLevel);
             pdf.DocumentInformation.Title = documentSettings.Title;
 
             if (documentSettings.ZugferdOptions != null)
@@ -379,7 +379,7 @@ namespace obletec.Pdf.Common
                     var pdfAttachment = new PdfAttachment(attachment.FileName, attachment.Data);
                     pdfAttachment.ModificationDate = attachment.ModificationDate;
                     pdfAttachment.Description = attachment.Description;
-                    pdfAttachment.MimeType = attachment.Description;
+                    pdfAttachment.MimeType = attachment.MimeType;
                     pdf.Attachments.Add(pdfAttachment);
                 }
             }

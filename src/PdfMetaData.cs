@@ -94,7 +94,12 @@ namespace obletec.Pdf.Common
             var ms = new MemoryStream();
             // Close writes the XMP packet into ms and must run before ToArray, or the packet comes
             // out empty or cut short. MemoryStream.ToArray still works after the stream is closed.
-            new XmpWriter(ms, Info).Close();
+            var info = new System.util.NullValueDictionary<string, string>();
+            foreach (DictionaryEntry entry in Info)
+            {
+                info[(string)entry.Key] = (string)entry.Value;
+            }
+            new XmpWriter(ms, info).Close();
 
             return ms.ToArray();
         }

@@ -5,22 +5,22 @@ namespace obletec.Pdf.Common
 
     public class PdfToImageService
     {
-        private DataObjects.PdfToImage.JobOptions _PDF2ImageJobOptions = null;
+        private obletec.Pdf.DataObjects.PdfToImage.JobOptions _PDF2ImageJobOptions = null;
 
         public PdfToImageService()
         {
             SyncfusionLicenseProvider.RegisterLicense("YOUR-SYNCFUSION-LICENSE-KEY");
         }
-        public PdfToImageService(DataObjects.PdfToImage.JobOptions options) : this()
+        public PdfToImageService(obletec.Pdf.DataObjects.PdfToImage.JobOptions options) : this()
         {
             _PDF2ImageJobOptions = options;
         }
 
-        public async Task<DataObjects.PdfToImage.ConvertResult> StartConvertionAsync()
+        public async Task<obletec.Pdf.DataObjects.PdfToImage.ConvertResult> StartConvertionAsync()
         {
             Stopwatch swStopwatch = new Stopwatch();
             swStopwatch.Start();
-            DataObjects.PdfToImage.ConvertResult result = new DataObjects.PdfToImage.ConvertResult();
+            obletec.Pdf.DataObjects.PdfToImage.ConvertResult result = new obletec.Pdf.DataObjects.PdfToImage.ConvertResult();
             try
             {
                 if (_PDF2ImageJobOptions == null)
@@ -31,7 +31,7 @@ namespace obletec.Pdf.Common
             }
             catch (Exception ex)
             {
-                result = new DataObjects.PdfToImage.ConvertResult()
+                result = new obletec.Pdf.DataObjects.PdfToImage.ConvertResult()
                 {
                     ExceptionMessage = ex.Message 
                                         + Environment.NewLine

@@ -90,9 +90,9 @@ namespace obletec.Pdf.Common.Helper
                 using (SkiaSharp.SKImage image = SkiaSharp.SKImage.FromBitmap(bitmap))
                 using (SkiaSharp.SKCanvas resizeCanvas = new SkiaSharp.SKCanvas(newBitmap))
                 {
-                    // High filter quality is used because both upscaling and downscaling pass
+                    // High-quality cubic sampling is used because both upscaling and downscaling pass
                     // through this one draw.
-                    resizeCanvas.DrawImage(image, new SkiaSharp.SKRect(0, 0, newWidth, newHeight), new SkiaSharp.SKPaint { FilterQuality = SkiaSharp.SKFilterQuality.High });
+                    resizeCanvas.DrawImage(image, new SkiaSharp.SKRect(0, 0, newWidth, newHeight), new SkiaSharp.SKSamplingOptions(SkiaSharp.SKCubicResampler.Mitchell));
                 }
                 MemoryStream ms = new MemoryStream();
                 using (SkiaSharp.SKImage image = SkiaSharp.SKImage.FromBitmap(newBitmap))

@@ -6,7 +6,7 @@ namespace obletec.Pdf.Common.PdfToImage
 
     internal class PdfToImage
     {
-        public async Task<List<File>> ConvertPDFtoImagesAsync(DataObjects.PdfToImage.JobOptions options)
+        public async Task<List<File>> ConvertPDFtoImagesAsync(obletec.Pdf.DataObjects.PdfToImage.JobOptions options)
         {
             PdfiumResolver.Resolve += Resolver.PdfiumResolver_Resolve;
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using obletec.Pdf.Model.Enums.ImagetoPDF;
-using obletec.Pdf.Model.ImageToPDF;
 using obletec.WebApi.BaseModel.Common.v2;
+using File = obletec.WebApi.BaseModel.Common.v2.File;
 
 namespace obletec.Pdf.DataObjects.ImageToPdf
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using obletec.Pdf.Model.PdfToImage;
 using obletec.WebApi.BaseModel.Common.v2;
+using File = obletec.WebApi.BaseModel.Common.v2.File;
 using Syncfusion.Pdf.Parsing;
 
 namespace obletec.Pdf.DataObjects.PdfToImage

@@ -1,0 +1,225 @@
+// Stand-in for BitMiracle Docotic.Pdf, which no registry serves: only the members Pdf.Compress calls, written
+// from that caller, doing the work on PDFsharp 6.2.4. What PDFsharp does not allow:
+// - it writes an XMP packet of its own on every save, made from the info dictionary, so Metadata.Unembed()
+//   removes the document's own XMP content and PDFsharp's packet still goes into the file;
+// - it always writes its own Producer and keeps a CreationDate, whatever the Update* save options say;
+// - it writes no object streams (UseObjectStreams has no effect); unreachable objects are always dropped.
+// RemoveUnusedFontGlyphs() is a plain stand-in that leaves fonts as they are: no served package subsets fonts
+// already embedded in a PDF.
+using System.Text;
+using System.Text.RegularExpressions;
+using PdfSharp.Pdf;
+using PdfSharp.Pdf.Advanced;
+using PdfSharp.Pdf.IO;
+using SharpDocument = PdfSharp.Pdf.PdfDocument;
+
+namespace BitMiracle.Docotic
+{
+    /// <summary>Keeps the licence data. No key is valid here, and an unlicensed library still does its work.</summary>
+    public static class LicenseManager
+    {
+        private static (string Key, string Owner)? _licenseData;
+
+        public static void AddLicenseData(string licenseKey, string licenseOwner) => _licenseData = (licenseKey, licenseOwner);
+    }
+}
+
+namespace BitMiracle.Docotic.Pdf
+{
+    public enum PdfCompression { None, Flate }
+
+    public class PdfSaveOptions
+    {
+        public PdfCompression Compression { get; set; }
+        public bool UseObjectStreams { get; set; }
+        public bool RemoveUnusedObjects { get; set; }
+        public bool OptimizeIndirectObjects { get; set; }
+        public bool WriteWithoutFormatting { get; set; }
+        public bool UpdateCreationDate { get; set; }
+        public bool UpdateCreator { get; set; }
+        public bool UpdateModifiedDate { get; set; }
+        public bool UpdateProducer { get; set; }
+    }
+
+    public class PdfMetadata
+    {
+        private readonly SharpDocument _document;
+
+        internal PdfMetadata(SharpDocument document) => _document = document;
+
+        /// <summary>True where the document declares PDF/A in its XMP.</summary>
+        public bool ShouldBeEmbedded()
+        {
+            var metadata = _document.Internals.Catalog.Elements.GetDictionary("/Metadata");
+            return metadata?.Stream != null && Encoding.UTF8.GetString(metadata.Stream.UnfilteredValue).Contains("pdfaid:part");
+        }
+
+        public void Unembed() => _document.Internals.Catalog.Elements.Remove("/Metadata");
+    }
+
+    public class PdfInfo
+    {
+        private static readonly string[] StandardKeys =
+            ["/Title", "/Author", "/Subject", "/Keywords", "/Creator", "/Producer", "/CreationDate", "/ModDate", "/Trapped"];
+        private readonly SharpDocument _document;
+
+        internal PdfInfo(SharpDocument document) => _document = document;
+
+        /// <summary>Empties the document information dictionary; with true, custom entries stay.</summary>
+        public void Clear(bool preserveCustomProperties)
+        {
+            foreach (var key in _document.Info.Elements.Keys.Where(k => !preserveCustomProperties || StandardKeys.Contains(k)).ToList())
+            {
+                _document.Info.Elements.Remove(key);
+            }
+        }
+    }
+
+    public class PdfPage
+    {
+        private readonly PdfSharp.Pdf.PdfPage _page;
+
+        internal PdfPage(PdfSharp.Pdf.PdfPage page) => _page = page;
+
+        public void MergeContentStreams()
+        {
+            if (_page.Contents.Elements.Count > 1)
+            {
+                var single = _page.Contents.CreateSingleContent();
+                _page.Elements.SetReference("/Contents", single);
+            }
+        }
+    }
+
+    public class PdfDocument : IDisposable
+    {
+        private static readonly string[] ResourceCategories = ["/XObject", "/Font", "/ExtGState", "/ColorSpace", "/Pattern", "/Shading", "/Properties"];
+        private readonly SharpDocument _document;
+
+        public PdfDocument(byte[] bytes)
+        {
+            _document = PdfReader.Open(new MemoryStream(bytes), PdfDocumentOpenMode.Modify);
+            Metadata = new PdfMetadata(_document);
+            Info = new PdfInfo(_document);
+        }
+
+        public PdfMetadata Metadata { get; }
+        public PdfInfo Info { get; }
+        public IEnumerable<PdfPage> Pages => _document.Pages.Cast<PdfSharp.Pdf.PdfPage>().Select(p => new PdfPage(p));
+
+        private IEnumerable<PdfSharp.Pdf.PdfPage> SharpPages => _document.Pages.Cast<PdfSharp.Pdf.PdfPage>();
+
+        /// <summary>Streams with the same dictionary and the same bytes become one object.</summary>
+        public void ReplaceDuplicateObjects()
+        {
+            var kept = new Dictionary<string, PdfReference>();
+            var replacements = new Dictionary<PdfReference, PdfReference>();
+            foreach (var dictionary in _document.Internals.GetAllObjects().OfType<PdfDictionary>().Where(d => d.Stream != null && d.Reference != null))
+            {
+                var key = string.Join(" ", dictionary.Elements.Keys.Order().Select(k => k + dictionary.Elements[k]))
+                    + Convert.ToBase64String(System.Security.Cryptography.SHA256.HashData(dictionary.Stream.Value));
+                if (!kept.TryAdd(key, dictionary.Reference!))
+                {
+                    replacements[dictionary.Reference!] = kept[key];
+                }
+            }
+            if (replacements.Count > 0)
+            {
+                foreach (var item in _document.Internals.GetAllObjects())
+                {
+                    Replace(item, replacements);
+                }
+            }
+        }
+
+        private static void Replace(PdfItem item, Dictionary<PdfReference, PdfReference> replacements)
+        {
+            if (item is PdfDictionary dictionary)
+            {
+                foreach (var key in dictionary.Elements.Keys.ToList())
+                {
+                    var value = dictionary.Elements[key];
+                    if (value is PdfReference reference && replacements.TryGetValue(reference, out var keep))
+                        dictionary.Elements[key] = keep;
+                    else if (value is PdfDictionary or PdfArray)
+                        Replace(value, replacements);
+                }
+            }
+            else if (item is PdfArray array)
+            {
+                for (var i = 0; i < array.Elements.Count; i++)
+                {
+                    var value = array.Elements[i];
+                    if (value is PdfReference reference && replacements.TryGetValue(reference, out var keep))
+                        array.Elements[i] = keep;
+                    else if (value is PdfDictionary or PdfArray)
+                        Replace(value, replacements);
+                }
+            }
+        }
+
+        public void RemoveStructureInformation()
+        {
+            _document.Internals.Catalog.Elements.Remove("/StructTreeRoot");
+            _document.Internals.Catalog.Elements.Remove("/MarkInfo");
+            foreach (var page in SharpPages)
+            {
+                page.Elements.Remove("/StructParents");
+            }
+        }
+
+        /// <summary>Form fields become page content and the form goes.</summary>
+        public void FlattenControls()
+        {
+            _document.Flatten();
+            _document.Internals.Catalog.Elements.Remove("/AcroForm");
+        }
+
+        /// <summary>Resource names that a page's content never uses are dropped from the page's resources.</summary>
+        public void RemoveUnusedResources()
+        {
+            foreach (var page in SharpPages)
+            {
+                var resources = page.Elements.GetDictionary("/Resources");
+                if (resources == null)
+                {
+                    continue;
+                }
+                var content = string.Concat(page.Contents.Elements.Select(c => c is PdfReference r ? r.Value : c)
+                    .OfType<PdfDictionary>().Select(s => Encoding.Latin1.GetString(s.Stream.UnfilteredValue)));
+                var used = Regex.Matches(content, @"/([^\s/\[\]<>(){}%]+)").Select(m => "/" + m.Groups[1].Value).ToHashSet();
+                foreach (var category in ResourceCategories.Select(resources.Elements.GetDictionary).OfType<PdfDictionary>())
+                {
+                    foreach (var name in category.Elements.Keys.Where(k => !used.Contains(k)).ToList())
+                    {
+                        category.Elements.Remove(name);
+                    }
+                }
+            }
+        }
+
+        /// <summary>A plain stand-in: fonts stay as they are (see the top of this file).</summary>
+        public void RemoveUnusedFontGlyphs()
+        {
+        }
+
+        public void RemovePieceInfo()
+        {
+            _document.Internals.Catalog.Elements.Remove("/PieceInfo");
+            foreach (var page in SharpPages)
+            {
+                page.Elements.Remove("/PieceInfo");
+            }
+        }
+
+        public void Save(Stream stream, PdfSaveOptions options)
+        {
+            _document.Options.CompressContentStreams = options.Compression == PdfCompression.Flate;
+            _document.Options.NoCompression = options.Compression == PdfCompression.None;
+            _document.Options.Layout = options.WriteWithoutFormatting ? PdfWriterLayout.Compact : PdfWriterLayout.Standard;
+            _document.Save(stream, false);
+        }
+
+        public void Dispose() => _document.Dispose();
+    }
+}
