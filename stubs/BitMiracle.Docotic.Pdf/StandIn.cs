@@ -1,7 +1,7 @@
 // Stand-in for BitMiracle Docotic.Pdf, which no registry serves: only the members Pdf.Compress calls, written
 // from that caller, doing the work on PDFsharp 6.2.4. What PDFsharp does not allow:
-// - it writes an XMP packet of its own on every save, made from the info dictionary, so Metadata.Unembed()
-//   removes the document's own XMP content and PDFsharp's packet still goes into the file;
+// - it writes an XMP packet of its own on every save, made from the info dictionary: the document's own packet
+//   is put back over it (../Shared/XmpPacket.cs), and after Metadata.Unembed() PDFsharp's packet is what goes;
 // - it always writes its own Producer and keeps a CreationDate, whatever the Update* save options say;
 // - it writes no object streams (UseObjectStreams has no effect); unreachable objects are always dropped.
 // RemoveUnusedFontGlyphs() is a plain stand-in that leaves fonts as they are: no served package subsets fonts
@@ -43,18 +43,19 @@ namespace BitMiracle.Docotic.Pdf
 
     public class PdfMetadata
     {
-        private readonly SharpDocument _document;
-
-        internal PdfMetadata(SharpDocument document) => _document = document;
-
-        /// <summary>True where the document declares PDF/A in its XMP.</summary>
-        public bool ShouldBeEmbedded()
+        internal PdfMetadata(SharpDocument document)
         {
-            var metadata = _document.Internals.Catalog.Elements.GetDictionary("/Metadata");
-            return metadata?.Stream != null && Encoding.UTF8.GetString(metadata.Stream.UnfilteredValue).Contains("pdfaid:part");
+            var metadata = document.Internals.Catalog.Elements.GetDictionary("/Metadata");
+            Packet = metadata?.Stream == null ? null : Encoding.UTF8.GetString(metadata.Stream.UnfilteredValue);
         }
 
-        public void Unembed() => _document.Internals.Catalog.Elements.Remove("/Metadata");
+        /// <summary>The document's own XMP packet, null once unembedded.</summary>
+        internal string? Packet { get; private set; }
+
+        /// <summary>True where the document declares PDF/A in its XMP.</summary>
+        public bool ShouldBeEmbedded() => Packet?.Contains("pdfaid") == true;
+
+        public void Unembed() => Packet = null;
     }
 
     public class PdfInfo
@@ -217,7 +218,13 @@ namespace BitMiracle.Docotic.Pdf
             _document.Options.CompressContentStreams = options.Compression == PdfCompression.Flate;
             _document.Options.NoCompression = options.Compression == PdfCompression.None;
             _document.Options.Layout = options.WriteWithoutFormatting ? PdfWriterLayout.Compact : PdfWriterLayout.Standard;
-            _document.Save(stream, false);
+            using var output = new MemoryStream();
+            _document.Save(output, false);
+            if (Metadata.Packet is { } packet)
+            {
+                XmpPacket.Replace(output.GetBuffer(), (int)output.Length, _ => XmpPacket.WithoutEnd(packet));
+            }
+            stream.Write(output.GetBuffer(), 0, (int)output.Length);
         }
 
         public void Dispose() => _document.Dispose();

@@ -3,8 +3,8 @@
 // obletec.Pdf.Common calls, written from those callers, and does the work on PDFsharp 6.2.4.
 // PDFsharp writes an XMP packet of its own on every save and puts its mark in front of the Producer
 // ("PDFsharp … (Original: <given producer>)"). The stand-in's own XMP values (title, creator tool, producer,
-// dates, PDF/A level, ZUGFeRD fields) replace PDFsharp's packet in the saved bytes, in place and padded to the
-// same length, before a signature is computed; where they would not fit, PDFsharp's packet stays.
+// dates, PDF/A level, ZUGFeRD fields) replace PDFsharp's packet in the saved bytes (../Shared/XmpPacket.cs),
+// before a signature is computed.
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Xml.Linq;
@@ -165,42 +165,19 @@ namespace Syncfusion.Pdf
             if (Signature != null)
             {
                 var signer = new XmpPatchingSigner(new PdfSharpDefaultSigner(Signature.Certificate.Certificate, PdfMessageDigestType.SHA256),
-                    () => PatchXmp(output.GetBuffer(), (int)output.Length));
+                    () => XmpPacket.Replace(output.GetBuffer(), (int)output.Length, BuildXmp));
                 DigitalSignatureHandler.ForDocument(Document, signer, new DigitalSignatureOptions { PageIndex = Signature.PageIndex });
             }
             Document.Save(output, false);
             if (Signature == null)
             {
-                PatchXmp(output.GetBuffer(), (int)output.Length);
+                XmpPacket.Replace(output.GetBuffer(), (int)output.Length, BuildXmp);
             }
             output.Position = 0;
             output.CopyTo(stream);
         }
 
         protected virtual void BeforeSave() { }
-
-        /// <summary>Writes the stand-in's XMP over PDFsharp's packet, in place, when it fits in the same bytes.</summary>
-        private void PatchXmp(byte[] buffer, int length)
-        {
-            var text = Encoding.Latin1.GetString(buffer, 0, length);
-            var start = text.LastIndexOf("<?xpacket begin=", StringComparison.Ordinal);
-            var endTag = start < 0 ? -1 : text.IndexOf("<?xpacket end=", start, StringComparison.Ordinal);
-            if (endTag < 0)
-            {
-                return;
-            }
-            var end = text.IndexOf("?>", endTag, StringComparison.Ordinal) + 2;
-            var packet = Encoding.UTF8.GetBytes(BuildXmp(Encoding.UTF8.GetString(buffer, start, end - start)));
-            const string close = "<?xpacket end=\"w\"?>";
-            var room = end - start - close.Length;
-            if (packet.Length > room)
-            {
-                return;
-            }
-            packet.CopyTo(buffer, start);
-            Array.Fill(buffer, (byte)' ', start + packet.Length, room - packet.Length);
-            Encoding.ASCII.GetBytes(close).CopyTo(buffer, start + room);
-        }
 
         private string BuildXmp(string pdfSharpPacket)
         {
@@ -247,7 +224,9 @@ namespace Syncfusion.Pdf
                 description.Add(new XElement(dc + "title", new XElement(rdf + "Alt",
                     new XElement(rdf + "li", new XAttribute(XNamespace.Xml + "lang", "x-default"), info.Title))));
             }
-            var xmpmeta = new XElement((XNamespace)"adobe:ns:meta/" + "xmpmeta", new XElement(rdf + "RDF", description));
+            XNamespace x = "adobe:ns:meta/";
+            var xmpmeta = new XElement(x + "xmpmeta", new XAttribute(XNamespace.Xmlns + "x", x), new XAttribute(XNamespace.Xmlns + "rdf", rdf),
+                new XElement(rdf + "RDF", description));
             return "<?xpacket begin=\"\uFEFF\" id=\"W5M0MpCehiHzreSzNTczkc9d\"?>" + xmpmeta.ToString(SaveOptions.DisableFormatting);
         }
 
@@ -452,7 +431,7 @@ namespace Syncfusion.Pdf.Interactive
             file.Elements.SetName("/Type", "/EmbeddedFile");
             if (MimeType != null)
             {
-                file.Elements.SetName("/Subtype", "/" + MimeType.Replace("/", "#2F"));
+                file.Elements.SetName("/Subtype", "/" + MimeType);
             }
             var parameters = new PdfDictionary(document);
             parameters.Elements.SetInteger("/Size", Data.Length);
