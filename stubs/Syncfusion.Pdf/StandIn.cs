@@ -622,13 +622,11 @@ namespace Syncfusion.Pdf.Security
         {
             Certificate = certificate;
             PageIndex = page.Index;
-            Name = signatureName;
             document.Signature = this;
         }
 
         internal PdfCertificate Certificate { get; }
         internal int PageIndex { get; }
-        internal string Name { get; }
     }
 
     /// <summary>Puts the stand-in's XMP into the written bytes before PDFsharp's signer hashes them.</summary>
