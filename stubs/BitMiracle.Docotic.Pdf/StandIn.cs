@@ -87,6 +87,7 @@ namespace BitMiracle.Docotic.Pdf
             if (_page.Contents.Elements.Count > 1)
             {
                 var single = _page.Contents.CreateSingleContent();
+                _page.Owner.Internals.AddObject(single);
                 _page.Elements.SetReference("/Contents", single);
             }
         }
@@ -169,10 +170,34 @@ namespace BitMiracle.Docotic.Pdf
             }
         }
 
-        /// <summary>Form fields become page content and the form goes.</summary>
+        /// <summary>Form fields become page content (each widget's normal appearance is drawn there) and the form goes.</summary>
         public void FlattenControls()
         {
-            _document.Flatten();
+            var count = 0;
+            foreach (var page in SharpPages)
+            {
+                var annotations = page.Elements.GetArray("/Annots");
+                foreach (var item in annotations?.Elements.ToList() ?? [])
+                {
+                    var widget = (item as PdfReference)?.Value as PdfDictionary ?? item as PdfDictionary;
+                    if (widget?.Elements.GetName("/Subtype") != "/Widget")
+                    {
+                        continue;
+                    }
+                    if (widget.Elements.GetDictionary("/AP")?.Elements.GetDictionary("/N") is { Stream: not null, Reference: not null } appearance)
+                    {
+                        var name = "/Flattened" + count++;
+                        var xObjects = page.Resources.Elements.GetDictionary("/XObject") ?? new PdfDictionary(_document);
+                        page.Resources.Elements["/XObject"] = xObjects;
+                        xObjects.Elements[name] = appearance.Reference;
+                        var rect = widget.Elements.GetRectangle("/Rect");
+                        var box = appearance.Elements.GetRectangle("/BBox");
+                        page.Contents.AppendContent().CreateStream(Encoding.ASCII.GetBytes(
+                            FormattableString.Invariant($"q 1 0 0 1 {rect.X1 - box.X1} {rect.Y1 - box.Y1} cm {name} Do Q")));
+                    }
+                    annotations!.Elements.Remove(item);
+                }
+            }
             _document.Internals.Catalog.Elements.Remove("/AcroForm");
         }
 
@@ -218,11 +243,13 @@ namespace BitMiracle.Docotic.Pdf
             _document.Options.CompressContentStreams = options.Compression == PdfCompression.Flate;
             _document.Options.NoCompression = options.Compression == PdfCompression.None;
             _document.Options.Layout = options.WriteWithoutFormatting ? PdfWriterLayout.Compact : PdfWriterLayout.Standard;
+            // The old packet goes, so that the saved file holds only the one PDFsharp writes now.
+            _document.Internals.Catalog.Elements.Remove("/Metadata");
             using var output = new MemoryStream();
             _document.Save(output, false);
             if (Metadata.Packet is { } packet)
             {
-                XmpPacket.Replace(output.GetBuffer(), (int)output.Length, _ => XmpPacket.WithoutEnd(packet));
+                XmpPacket.Replace(output.GetBuffer(), (int)output.Length, _ => XmpPacket.Compact(packet));
             }
             stream.Write(output.GetBuffer(), 0, (int)output.Length);
         }

@@ -2,9 +2,11 @@
 // dictionary. Replace puts another packet over it in the saved bytes, in place and padded to the same length, so
 // that no offset moves; a packet that would not fit is left out, and PDFsharp's stays.
 using System.Text;
+using System.Xml.Linq;
 
 internal static class XmpPacket
 {
+    public const string Begin = "<?xpacket begin=\"\uFEFF\" id=\"W5M0MpCehiHzreSzNTczkc9d\"?>";
     private const string End = "<?xpacket end=\"w\"?>";
 
     /// <summary>build gets the last packet in the bytes and gives the one to write, without its end instruction.</summary>
@@ -29,10 +31,7 @@ internal static class XmpPacket
         Encoding.ASCII.GetBytes(End).CopyTo(buffer, start + room);
     }
 
-    /// <summary>A packet without its end instruction.</summary>
-    public static string WithoutEnd(string packet)
-    {
-        var endTag = packet.LastIndexOf("<?xpacket end=", StringComparison.Ordinal);
-        return endTag < 0 ? packet : packet[..endTag];
-    }
+    /// <summary>The packet written without formatting or padding, and without its end instruction.</summary>
+    public static string Compact(string packet)
+        => Begin + XDocument.Parse(packet.TrimStart('\uFEFF')).Root!.ToString(SaveOptions.DisableFormatting);
 }

@@ -227,7 +227,7 @@ namespace Syncfusion.Pdf
             XNamespace x = "adobe:ns:meta/";
             var xmpmeta = new XElement(x + "xmpmeta", new XAttribute(XNamespace.Xmlns + "x", x), new XAttribute(XNamespace.Xmlns + "rdf", rdf),
                 new XElement(rdf + "RDF", description));
-            return "<?xpacket begin=\"\uFEFF\" id=\"W5M0MpCehiHzreSzNTczkc9d\"?>" + xmpmeta.ToString(SaveOptions.DisableFormatting);
+            return XmpPacket.Begin + xmpmeta.ToString(SaveOptions.DisableFormatting);
         }
 
         public void Close(bool completely) => Dispose();
