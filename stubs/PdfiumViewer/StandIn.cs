@@ -49,9 +49,6 @@ namespace PdfiumViewer
 
         internal PdfRenderedImage(SKBitmap bitmap) => _bitmap = bitmap;
 
-        public int Width => _bitmap.Width;
-        public int Height => _bitmap.Height;
-
         public void Save(Stream stream, ImageFormat format)
         {
             var skFormat = format.Guid == ImageFormat.Png.Guid ? SKEncodedImageFormat.Png

@@ -235,15 +235,13 @@ namespace Syncfusion.Pdf
         public void Dispose() => Document.Dispose();
     }
 
-    public class PdfPageCollection : IEnumerable<PdfPage>
+    public class PdfPageCollection
     {
         private readonly PdfDocument _document;
 
         internal PdfPageCollection(PdfDocument document) => _document = document;
 
         public PdfPage this[int index] => new(_document, _document.Document.Pages[index]);
-
-        public int Count => _document.Document.PageCount;
 
         /// <summary>A page of the document's page settings, drawn on inside its margins.</summary>
         public PdfPage Add()
@@ -254,13 +252,6 @@ namespace Syncfusion.Pdf
             page.Height = XUnit.FromPoint(settings.Size.Height);
             return new PdfPage(_document, page);
         }
-
-        public IEnumerator<PdfPage> GetEnumerator()
-        {
-            for (var i = 0; i < Count; i++) yield return this[i];
-        }
-
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class PdfDocument : PdfDocumentBase
