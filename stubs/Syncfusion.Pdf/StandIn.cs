@@ -179,22 +179,39 @@ namespace Syncfusion.Pdf
 
         protected virtual void BeforeSave() { }
 
+        /// <summary>The document's own XMP when it was read from a file: the values set here go on top of it.</summary>
+        internal XElement? OwnXmp { get; set; }
+
         private string BuildXmp(string pdfSharpPacket)
         {
-            XNamespace rdf = "http://www.w3.org/1999/02/22-rdf-syntax-ns#", dc = "http://purl.org/dc/elements/1.1/",
+            XNamespace x = "adobe:ns:meta/", rdf = "http://www.w3.org/1999/02/22-rdf-syntax-ns#", dc = "http://purl.org/dc/elements/1.1/",
                 xmp = "http://ns.adobe.com/xap/1.0/", pdf = "http://ns.adobe.com/pdf/1.3/", pdfaid = "http://www.aiim.org/pdfa/ns/id/";
             var info = DocumentInformation;
             var basic = info.XmpMetadata.BasicSchema;
-            var description = new XElement(rdf + "Description", new XAttribute(rdf + "about", ""),
-                new XAttribute(XNamespace.Xmlns + "dc", dc), new XAttribute(XNamespace.Xmlns + "xmp", xmp),
-                new XAttribute(XNamespace.Xmlns + "pdf", pdf));
+            var xmpmeta = OwnXmp ?? new XElement(x + "xmpmeta", new XAttribute(XNamespace.Xmlns + "x", x),
+                new XAttribute(XNamespace.Xmlns + "rdf", rdf), new XElement(rdf + "RDF"));
+            var descriptions = xmpmeta.Descendants(rdf + "Description").ToList();
+            if (descriptions.Count == 0)
+            {
+                descriptions.Add(new XElement(rdf + "Description", new XAttribute(rdf + "about", "")));
+                xmpmeta.Descendants(rdf + "RDF").First().Add(descriptions[0]);
+            }
+            var description = descriptions[0];
+            void Declare(string prefix, XNamespace ns)
+            {
+                if (description.GetPrefixOfNamespace(ns) == null) description.Add(new XAttribute(XNamespace.Xmlns + prefix, ns));
+            }
             void Set(XName name, object? value)
             {
                 if (value != null && !(value is DateTime date && date == default))
                 {
+                    descriptions.ForEach(d => { d.Elements(name).Remove(); d.Attribute(name)?.Remove(); });
                     description.SetAttributeValue(name, value is DateTime d ? d.ToString("yyyy-MM-ddTHH:mm:sszzz") : value);
                 }
             }
+            Declare("dc", dc);
+            Declare("xmp", xmp);
+            Declare("pdf", pdf);
             Set(xmp + "CreatorTool", basic.CreatorTool ?? info.Creator);
             Set(xmp + "CreateDate", basic.CreateDate == default ? Document.Info.CreationDate : basic.CreateDate);
             Set(xmp + "ModifyDate", basic.ModifyDate);
@@ -204,7 +221,7 @@ namespace Syncfusion.Pdf
             Set(pdf + "Producer", producer ?? info.XmpMetadata.PDFSchema.Producer ?? info.Producer);
             if (Conformance == PdfConformanceLevel.Pdf_A1B)
             {
-                description.Add(new XAttribute(XNamespace.Xmlns + "pdfaid", pdfaid));
+                Declare("pdfaid", pdfaid);
                 Set(pdfaid + "part", 1);
                 Set(pdfaid + "conformance", "B");
             }
@@ -213,7 +230,7 @@ namespace Syncfusion.Pdf
                 XNamespace zf = version == ZugferdVersion.Version20
                     ? "urn:factur-x:pdfa:CrossIndustryDocument:invoice:1p0#"
                     : "urn:ferd:pdfa:CrossIndustryDocument:invoice:1p0#";
-                description.Add(new XAttribute(XNamespace.Xmlns + "zf", zf));
+                Declare("zf", zf);
                 Set(zf + "DocumentType", "INVOICE");
                 Set(zf + "DocumentFileName", document.Attachments.FirstOrDefault()?.FileName);
                 Set(zf + "Version", "1.0");
@@ -221,12 +238,10 @@ namespace Syncfusion.Pdf
             }
             if (info.Title != null)
             {
+                descriptions.ForEach(d => d.Elements(dc + "title").Remove());
                 description.Add(new XElement(dc + "title", new XElement(rdf + "Alt",
                     new XElement(rdf + "li", new XAttribute(XNamespace.Xml + "lang", "x-default"), info.Title))));
             }
-            XNamespace x = "adobe:ns:meta/";
-            var xmpmeta = new XElement(x + "xmpmeta", new XAttribute(XNamespace.Xmlns + "x", x), new XAttribute(XNamespace.Xmlns + "rdf", rdf),
-                new XElement(rdf + "RDF", description));
             return XmpPacket.Begin + xmpmeta.ToString(SaveOptions.DisableFormatting);
         }
 
@@ -363,11 +378,24 @@ namespace Syncfusion.Pdf.Parsing
         {
             Pages = new PdfLoadedPageCollection(this);
             Attachments = ReadAttachments().ToList();
+            OwnXmp = ReadXmp(Document.Internals.Catalog.Elements.GetDictionary("/Metadata")?.Stream?.UnfilteredValue);
         }
 
         public PdfLoadedPageCollection Pages { get; }
         /// <summary>The embedded files of the name tree.</summary>
         public List<PdfAttachment> Attachments { get; }
+
+        private static XElement? ReadXmp(byte[]? packet)
+        {
+            try
+            {
+                return packet == null ? null : XDocument.Parse(Encoding.UTF8.GetString(packet).TrimStart('\uFEFF')).Root;
+            }
+            catch (System.Xml.XmlException)
+            {
+                return null;
+            }
+        }
 
         private IEnumerable<PdfAttachment> ReadAttachments()
         {

@@ -75,11 +75,12 @@ namespace obletec.Pdf.Common.Tests
         }
 
         [Fact]
-        public void DigitalSign_SignsAndWritesTheBrandingOrTheFixedCreator()
+        public void DigitalSign_SignsAndWritesTheBrandingOrTheFixedCreator_KeepingTheDocumentsXmp()
         {
             var pfx = Helpers.Pfx("secret");
+            var invoice = new PdfZugferdService().CreateZugferdInvoice(new CreateRequest(BasePdf(1), Syncfusion.Pdf.ZugferdVersion.Version20, File.ReadAllBytes("Data/invoice.xml")));
 
-            var branded = Pdf.DigitalSign(new SignRequest(BasePdf(1), new SignOptions(pfx, "secret"), new Branding("Fabrikam Studio", "Fabrikam PDF")));
+            var branded = Pdf.DigitalSign(new SignRequest(invoice, new SignOptions(pfx, "secret"), new Branding("Fabrikam Studio", "Fabrikam PDF")));
             var plain = Pdf.DigitalSign(new SignRequest(BasePdf(1), new SignOptions(pfx, "secret"), null));
 
             Assert.True(Helpers.SignatureVerifies(branded));
@@ -87,6 +88,7 @@ namespace obletec.Pdf.Common.Tests
             using var brandedPdf = Helpers.Open(branded);
             using var plainPdf = Helpers.Open(plain);
             Assert.Equal("Fabrikam Studio", brandedPdf.Info.Creator);
+            Assert.Contains("zf:DocumentFileName=\"factur-x.xml\"", Encoding.Latin1.GetString(branded));
             Assert.Equal("Created by Fabrikam API Service.", plainPdf.Info.Creator);
         }
 
