@@ -59,6 +59,25 @@ namespace obletec.Pdf.Common.Tests
         }
 
         [Fact]
+        public async Task Stationery_FailsOnABasePdfWithoutPages()
+        {
+            var pdf = new StringBuilder("%PDF-1.4\n");
+            var offsets = new List<int>();
+            foreach (var body in new[] { "<</Type/Catalog/Pages 2 0 R>>", "<</Type/Pages/Kids[]/Count 0>>" })
+            {
+                offsets.Add(pdf.Length);
+                pdf.Append($"{offsets.Count} 0 obj\n{body}\nendobj\n");
+            }
+            var xref = pdf.Length;
+            pdf.Append("xref\n0 3\n0000000000 65535 f \n").AppendJoin("", offsets.Select(o => $"{o:D10} 00000 n \n"));
+            pdf.Append($"trailer\n<</Size 3/Root 1 0 R>>\nstartxref\n{xref}\n%%EOF");
+
+#pragma warning disable CS0618
+            await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => Pdf.Stationery(Encoding.ASCII.GetBytes(pdf.ToString()), Helpers.Pdf((300, 200, XColors.Red))));
+#pragma warning restore CS0618
+        }
+
+        [Fact]
         public async Task StationeryV2_PutsItsOneStationeryUnderEveryPage()
         {
 #pragma warning disable CS0618
