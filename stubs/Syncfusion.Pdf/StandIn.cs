@@ -256,7 +256,7 @@ namespace Syncfusion.Pdf
 
         internal PdfPageCollection(PdfDocument document) => _document = document;
 
-        public PdfPage this[int index] => new(_document, _document.Document.Pages[index]);
+        public PdfPage this[int index] => new(_document, _document.Document.Pages[index], index);
 
         /// <summary>A page of the document's page settings, drawn on inside its margins.</summary>
         public PdfPage Add()
@@ -265,7 +265,7 @@ namespace Syncfusion.Pdf
             var page = _document.Document.AddPage();
             page.Width = XUnit.FromPoint(settings.Size.Width);
             page.Height = XUnit.FromPoint(settings.Size.Height);
-            return new PdfPage(_document, page);
+            return new PdfPage(_document, page, _document.PageCount - 1);
         }
     }
 
@@ -327,16 +327,17 @@ namespace Syncfusion.Pdf
 
     public abstract class PdfPageBase
     {
-        internal PdfPageBase(PdfDocumentBase owner, SharpPage page, PdfMargins margins)
+        internal PdfPageBase(PdfDocumentBase owner, SharpPage page, int index, PdfMargins margins)
         {
             Owner = owner;
             Page = page;
+            Index = index;
             Graphics = new PdfGraphics(page, margins);
         }
 
         internal PdfDocumentBase Owner { get; }
         internal SharpPage Page { get; }
-        internal int Index => Owner.Document.Pages.Cast<SharpPage>().ToList().IndexOf(Page);
+        internal int Index { get; }
 
         public PdfGraphics Graphics { get; }
         public SizeF Size => new((float)Page.MediaBox.Width, (float)Page.MediaBox.Height);
@@ -347,7 +348,7 @@ namespace Syncfusion.Pdf
 
     public class PdfPage : PdfPageBase
     {
-        internal PdfPage(PdfDocument document, SharpPage page) : base(document, page, document.PageSettings.Margins) { }
+        internal PdfPage(PdfDocument document, SharpPage page, int index) : base(document, page, index, document.PageSettings.Margins) { }
     }
 }
 
@@ -355,7 +356,7 @@ namespace Syncfusion.Pdf.Parsing
 {
     public class PdfLoadedPage : PdfPageBase
     {
-        internal PdfLoadedPage(PdfLoadedDocument document, SharpPage page) : base(document, page, new PdfMargins { All = 0 }) { }
+        internal PdfLoadedPage(PdfLoadedDocument document, SharpPage page, int index) : base(document, page, index, new PdfMargins { All = 0 }) { }
     }
 
     public class PdfLoadedPageCollection : IEnumerable<PdfPageBase>
@@ -363,7 +364,7 @@ namespace Syncfusion.Pdf.Parsing
         private readonly List<PdfPageBase> _pages;
 
         internal PdfLoadedPageCollection(PdfLoadedDocument document)
-            => _pages = document.Document.Pages.Cast<SharpPage>().Select(p => (PdfPageBase)new PdfLoadedPage(document, p)).ToList();
+            => _pages = document.Document.Pages.Cast<SharpPage>().Select((p, i) => (PdfPageBase)new PdfLoadedPage(document, p, i)).ToList();
 
         public int Count => _pages.Count;
         public PdfPageBase this[int index] => _pages[index];
