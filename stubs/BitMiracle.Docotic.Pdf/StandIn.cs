@@ -136,26 +136,27 @@ namespace BitMiracle.Docotic.Pdf
 
         private static void Replace(PdfItem item, Dictionary<PdfReference, PdfReference> replacements)
         {
+            // The reference to keep in place of a duplicate; nested direct objects are walked.
+            PdfReference? Kept(PdfItem value)
+            {
+                if (value is PdfReference reference)
+                    return replacements.GetValueOrDefault(reference);
+                if (value is PdfDictionary or PdfArray)
+                    Replace(value, replacements);
+                return null;
+            }
             if (item is PdfDictionary dictionary)
             {
                 foreach (var key in dictionary.Elements.Keys.ToList())
                 {
-                    var value = dictionary.Elements[key];
-                    if (value is PdfReference reference && replacements.TryGetValue(reference, out var keep))
-                        dictionary.Elements[key] = keep;
-                    else if (value is PdfDictionary or PdfArray)
-                        Replace(value, replacements);
+                    if (Kept(dictionary.Elements[key]!) is { } keep) dictionary.Elements[key] = keep;
                 }
             }
             else if (item is PdfArray array)
             {
                 for (var i = 0; i < array.Elements.Count; i++)
                 {
-                    var value = array.Elements[i];
-                    if (value is PdfReference reference && replacements.TryGetValue(reference, out var keep))
-                        array.Elements[i] = keep;
-                    else if (value is PdfDictionary or PdfArray)
-                        Replace(value, replacements);
+                    if (Kept(array.Elements[i]) is { } keep) array.Elements[i] = keep;
                 }
             }
         }
