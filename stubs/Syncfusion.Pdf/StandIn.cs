@@ -108,6 +108,15 @@ namespace Syncfusion.Pdf
         public PdfPageSettings PageSettings { get; }
     }
 
+    public class PdfSectionCollection
+    {
+        private readonly SharpDocument _document;
+
+        internal PdfSectionCollection(SharpDocument document) => _document = document;
+
+        public PdfSection this[int index] => new(_document.Pages[index]);
+    }
+
     public class PdfDocumentInformation
     {
         private readonly SharpDocument _document;
@@ -283,7 +292,7 @@ namespace Syncfusion.Pdf
         public PdfPageCollection Pages { get; }
         public int PageCount => Document.PageCount;
         /// <summary>One section a page.</summary>
-        public IReadOnlyList<PdfSection> Sections => Document.Pages.Cast<SharpPage>().Select(p => new PdfSection(p)).ToList();
+        public PdfSectionCollection Sections => new(Document);
         public List<PdfAttachment> Attachments { get; } = new();
         public ZugferdVersion? ZugferdVersion { get; set; }
         public ZugferdConformanceLevel ZugferdConformanceLevel { get; set; }
