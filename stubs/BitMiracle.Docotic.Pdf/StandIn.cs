@@ -26,7 +26,7 @@ namespace BitMiracle.Docotic
 
 namespace BitMiracle.Docotic.Pdf
 {
-    public enum PdfCompression { None, Flate }
+    public enum PdfCompression { Flate }
 
     public class PdfSaveOptions
     {
@@ -242,7 +242,6 @@ namespace BitMiracle.Docotic.Pdf
         public void Save(Stream stream, PdfSaveOptions options)
         {
             _document.Options.CompressContentStreams = options.Compression == PdfCompression.Flate;
-            _document.Options.NoCompression = options.Compression == PdfCompression.None;
             _document.Options.Layout = options.WriteWithoutFormatting ? PdfWriterLayout.Compact : PdfWriterLayout.Standard;
             // The old packet goes, so that the saved file holds only the one PDFsharp writes now.
             _document.Internals.Catalog.Elements.Remove("/Metadata");

@@ -2,8 +2,10 @@
 // http://localhost:<port>/ (port from the first argument, default 9423), takes the JSON configuration that the
 // client posts and renders its Document with iTextSharp's HtmlWorker, which knows a subset of HTML only. Style
 // sheets (the data: URIs in Styles), media features and the other options are left out: HtmlWorker takes no CSS.
+// Only what the body holds is rendered: head, style and script elements are taken out before parsing.
 // Pages are A4. A document with nothing to render answers 422 with a message.
 using System.Net;
+using System.Text.RegularExpressions;
 using iTextSharp.text;
 using iTextSharp.text.html.simpleparser;
 using iTextSharp.text.pdf;
@@ -60,6 +62,7 @@ namespace PDFreactor.Server
 
         private static byte[] Render(string html)
         {
+            html = Regex.Replace(html, @"<(head|style|script)\b.*?</\1\s*>", "", RegexOptions.Singleline | RegexOptions.IgnoreCase);
             var elements = HtmlWorker.ParseToList(new StringReader(html), new StyleSheet());
             if (elements.Count == 0)
             {

@@ -11,7 +11,8 @@ namespace RealObjects.PDFreactor.Webservice.Client
     /// <summary>Same values as the model's AccessiblityMode.</summary>
     public enum ConformanceLevel { None, PdfA1a, PdfA2a, PdfA3a, PdfUa1 }
 
-    public enum ColorSpace { Rgb }
+    /// <summary>The caller sets 0 only.</summary>
+    public enum ColorSpace { }
 
     public enum JavaScriptMode { Disabled }
 

@@ -40,7 +40,7 @@ namespace PdfiumViewer
     }
 
     [Flags]
-    public enum PdfRenderFlags { None = 0, CorrectFromDpi = 1 }
+    public enum PdfRenderFlags { CorrectFromDpi = 1 }
 
     /// <summary>A rendered page.</summary>
     public sealed class PdfRenderedImage : IDisposable
@@ -51,10 +51,11 @@ namespace PdfiumViewer
 
         public void Save(Stream stream, ImageFormat format)
         {
-            var skFormat = format.Guid == ImageFormat.Png.Guid ? SKEncodedImageFormat.Png
-                : format.Guid == ImageFormat.Jpeg.Guid ? SKEncodedImageFormat.Jpeg
-                : throw new NotSupportedException($"Image format {format} is not supported.");
-            _bitmap.Encode(stream, skFormat, 100);
+            if (format.Guid != ImageFormat.Png.Guid)
+            {
+                throw new NotSupportedException($"Image format {format} is not supported.");
+            }
+            _bitmap.Encode(stream, SKEncodedImageFormat.Png, 100);
         }
 
         public void Dispose() => _bitmap.Dispose();

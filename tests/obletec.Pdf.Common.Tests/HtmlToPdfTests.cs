@@ -30,11 +30,12 @@ namespace obletec.Pdf.Common.Tests
         [Fact]
         public async Task Convert_RendersTheHtmlThroughTheServer()
         {
-            var pdf = await HtmlToPdf.Convert(new HtmlRequest(Base64("<h1>Invoice 42</h1><p>Total 99.50 EUR</p>"), Base64("h1 { color: red }")));
+            var pdf = await HtmlToPdf.Convert(new HtmlRequest(Base64("<html><head><title>Head</title><style>p{}</style><script>var a=1;</script></head><body><h1>Invoice 42</h1><p>Total 99.50 EUR</p></body></html>"), Base64("h1 { color: red }")));
 
             var text = Helpers.Content(pdf, 0);
             Assert.Contains("Invoice 42", text);
             Assert.Contains("Total 99.50 EUR", text);
+            Assert.DoesNotMatch("Head|p{}|var a", text);
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+// The maker's barcode package (not served by any registry): only the members the library uses; encoding hands on to ZXing.Net.
 using obletec.Barcode.Model;
 using obletec.Barcode.Model.Enums;
 using SkiaSharp;
