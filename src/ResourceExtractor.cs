@@ -6,12 +6,17 @@ namespace obletec.Pdf.Common
         /// <summary>The name that every schema file starts with: .xsd, the three imported .xsd, .xslt and _codedb.xml.</summary>
         public const string ZugferdSchemaFileName = "ZUGFeRD2_EN16931";
 
-        private static readonly object Sync = new();
+        /// <summary>The folders written by this process: each is written once, so that later calls leave files alone that are being read.</summary>
+        private static readonly HashSet<string> Extracted = new();
 
         public static void ExtractResources(string folder)
         {
-            lock (Sync)
+            lock (Extracted)
             {
+                if (Extracted.Contains(Path.GetFullPath(folder)))
+                {
+                    return;
+                }
                 Directory.CreateDirectory(folder);
                 var assembly = typeof(ResourceExtractor).Assembly;
                 foreach (var name in assembly.GetManifestResourceNames().Where(n => n.StartsWith(ZugferdSchemaFileName)))
@@ -20,6 +25,7 @@ namespace obletec.Pdf.Common
                     using var file = File.Create(Path.Combine(folder, name));
                     resource.CopyTo(file);
                 }
+                Extracted.Add(Path.GetFullPath(folder));
             }
         }
     }

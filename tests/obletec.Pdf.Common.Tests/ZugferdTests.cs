@@ -50,7 +50,7 @@ namespace obletec.Pdf.Common.Tests
         }
 
         [Fact]
-        public void ValidateZugferd_AcceptsAValidInvoice_AsXmlAndInsideAPdf()
+        public void ValidateZugferd_AcceptsAValidInvoice_AsXmlAndInsideAPdf_WhileServicesAreConstructed()
         {
             var pdf = _service.CreateZugferdInvoice(new CreateRequest(TwoPages, ZugferdVersion.Version20, Invoice));
 
@@ -58,6 +58,8 @@ namespace obletec.Pdf.Common.Tests
             var response = _service.ExtractAndValidateZugferdInvoice(new ExtractRequest(pdf));
             Assert.Empty(response.ValidationResult);
             Assert.Equal(Invoice, response.ZUGFeRDXml);
+            // Services constructed while others validate leave the schema files alone.
+            Parallel.For(0, 16, i => Assert.Empty((i % 2 == 0 ? new PdfZugferdService() : _service).ValidateZugferd(new ExtractRequest(Invoice))));
         }
 
         [Fact]
