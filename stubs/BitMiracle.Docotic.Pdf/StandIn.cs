@@ -249,7 +249,7 @@ namespace BitMiracle.Docotic.Pdf
             _document.Save(output, false);
             if (Metadata.Packet is { } packet)
             {
-                XmpPacket.Replace(output.GetBuffer(), (int)output.Length, _ => XmpPacket.Compact(packet));
+                XmpPacket.Replace(output, _ => XmpPacket.Compact(packet));
             }
             stream.Write(output.GetBuffer(), 0, (int)output.Length);
         }

@@ -1,7 +1,8 @@
 // Shared by the stand-ins on PDFsharp: PDFsharp writes an XMP packet of its own on every save, made from the info
-// dictionary. Replace puts another packet over it in the saved bytes, in place and padded to the same length, so
-// that no offset moves; a packet that would not fit is left out, and PDFsharp's stays.
+// dictionary. Replace puts another packet of any size in its place in the saved bytes; what follows it moves, and
+// the stream's /Length, the cross-reference offsets behind it and startxref move with it.
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 
 internal static class XmpPacket
@@ -9,10 +10,10 @@ internal static class XmpPacket
     public const string Begin = "<?xpacket begin=\"\uFEFF\" id=\"W5M0MpCehiHzreSzNTczkc9d\"?>";
     private const string End = "<?xpacket end=\"w\"?>";
 
-    /// <summary>build gets the last packet in the bytes and gives the one to write, without its end instruction.</summary>
-    public static void Replace(byte[] buffer, int length, Func<string, string> build)
+    /// <summary>build gets the last packet in the saved PDF and gives the one to write, without its end instruction.</summary>
+    public static void Replace(MemoryStream pdf, Func<string, string> build)
     {
-        var text = Encoding.Latin1.GetString(buffer, 0, length);
+        var text = Text(pdf);
         var start = text.LastIndexOf("<?xpacket begin=", StringComparison.Ordinal);
         var endTag = start < 0 ? -1 : text.IndexOf("<?xpacket end=", start, StringComparison.Ordinal);
         if (endTag < 0)
@@ -20,15 +21,33 @@ internal static class XmpPacket
             return;
         }
         var end = text.IndexOf("?>", endTag, StringComparison.Ordinal) + 2;
-        var packet = Encoding.UTF8.GetBytes(build(Encoding.UTF8.GetString(buffer, start, end - start)));
-        var room = end - start - End.Length;
-        if (packet.Length > room)
-        {
-            return;
-        }
-        packet.CopyTo(buffer, start);
-        Array.Fill(buffer, (byte)' ', start + packet.Length, room - packet.Length);
-        Encoding.ASCII.GetBytes(End).CopyTo(buffer, start + room);
+        var packet = Encoding.Latin1.GetString(Encoding.UTF8.GetBytes(build(Encoding.UTF8.GetString(pdf.GetBuffer(), start, end - start)) + End));
+        var length = new Regex(@"/Length (\d+)", RegexOptions.RightToLeft).Match(text, start).Groups[1];
+        text = Splice(text, start, end - start, packet);
+        Write(pdf, Splice(text, length.Index, length.Length, (int.Parse(length.Value) + packet.Length - (end - start)).ToString()));
+    }
+
+    /// <summary>The saved PDF as text, one character a byte.</summary>
+    public static string Text(MemoryStream pdf) => Encoding.Latin1.GetString(pdf.GetBuffer(), 0, (int)pdf.Length);
+
+    public static void Write(MemoryStream pdf, string text)
+    {
+        pdf.SetLength(0);
+        pdf.Write(Encoding.Latin1.GetBytes(text));
+    }
+
+    /// <summary>
+    /// Puts replacement in place of count characters at index, which lies before the cross-reference table that
+    /// PDFsharp writes last: the offsets behind index and startxref move by the difference.
+    /// </summary>
+    public static string Splice(string pdf, int index, int count, string replacement)
+    {
+        var shift = replacement.Length - count;
+        var xref = pdf.LastIndexOf("\nxref", StringComparison.Ordinal);
+        var table = Regex.Replace(pdf[xref..], @"(\d{10})( \d{5} n)|(startxref\s+)(\d+)", m => m.Groups[1].Success
+            ? (long.Parse(m.Groups[1].Value) is var offset && offset > index ? offset + shift : offset).ToString("D10") + m.Groups[2].Value
+            : m.Groups[3].Value + (long.Parse(m.Groups[4].Value) + shift));
+        return pdf[..index] + replacement + pdf[(index + count)..xref] + table;
     }
 
     /// <summary>The packet written without formatting or padding, and without its end instruction.</summary>

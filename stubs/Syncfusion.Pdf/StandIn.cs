@@ -7,6 +7,7 @@
 // before a signature is computed.
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf.Advanced;
@@ -136,6 +137,7 @@ namespace Syncfusion.Pdf
     public abstract class PdfDocumentBase : IDisposable
     {
         private byte[]? _snapshot;
+        private SharpDocument? _importSource;
 
         protected PdfDocumentBase(SharpDocument document)
         {
@@ -164,23 +166,40 @@ namespace Syncfusion.Pdf
             return _snapshot;
         }
 
+        /// <summary>The snapshot, parsed once for importing: pages imported from it share one copy of what they share.</summary>
+        internal SharpDocument ImportSource() => _importSource ??= PdfReader.Open(new MemoryStream(Snapshot()), PdfDocumentOpenMode.Import);
+
         public void Save(Stream stream)
         {
             BeforeSave();
+            // The info dictionary's dates are the XMP dates, as PDF/A asks.
+            var basic = DocumentInformation.XmpMetadata.BasicSchema;
+            if (basic.CreateDate != default)
+            {
+                Document.Info.CreationDate = basic.CreateDate;
+            }
+            if (basic.ModifyDate != default)
+            {
+                Document.Info.ModificationDate = basic.ModifyDate;
+            }
             // The old packet goes, so that the saved file holds only the one PDFsharp writes now.
             Document.Internals.Catalog.Elements.Remove("/Metadata");
             Security.Apply(Document);
             using var output = new MemoryStream();
+            void Patch()
+            {
+                XmpPacket.Replace(output, BuildXmp);
+                Signature?.Rename(output);
+            }
             if (Signature != null)
             {
-                var signer = new XmpPatchingSigner(new PdfSharpDefaultSigner(Signature.Certificate.Certificate, PdfMessageDigestType.SHA256),
-                    () => XmpPacket.Replace(output.GetBuffer(), (int)output.Length, BuildXmp));
+                var signer = new XmpPatchingSigner(new PdfSharpDefaultSigner(Signature.Certificate.Certificate, PdfMessageDigestType.SHA256), output, Patch);
                 DigitalSignatureHandler.ForDocument(Document, signer, new DigitalSignatureOptions { PageIndex = Signature.PageIndex });
             }
             Document.Save(output, false);
             if (Signature == null)
             {
-                XmpPacket.Replace(output.GetBuffer(), (int)output.Length, BuildXmp);
+                Patch();
             }
             output.Position = 0;
             output.CopyTo(stream);
@@ -222,8 +241,8 @@ namespace Syncfusion.Pdf
             Declare("xmp", xmp);
             Declare("pdf", pdf);
             Set(xmp + "CreatorTool", basic.CreatorTool ?? info.Creator);
-            Set(xmp + "CreateDate", basic.CreateDate == default ? Document.Info.CreationDate : basic.CreateDate);
-            Set(xmp + "ModifyDate", basic.ModifyDate);
+            Set(xmp + "CreateDate", Document.Info.CreationDate);
+            Set(xmp + "ModifyDate", Document.Info.ModificationDate);
             Set(xmp + "MetadataDate", basic.MetadataDate);
             // The producer as PDFsharp wrote it into the info dictionary, which holds the given text.
             var producer = XDocument.Parse(pdfSharpPacket.Trim('\uFEFF')).Descendants(pdf + "Producer").FirstOrDefault()?.Value;
@@ -256,7 +275,11 @@ namespace Syncfusion.Pdf
 
         public void Close(bool completely) => Dispose();
 
-        public void Dispose() => Document.Dispose();
+        public void Dispose()
+        {
+            _importSource?.Dispose();
+            Document.Dispose();
+        }
     }
 
     public class PdfPageCollection
@@ -303,7 +326,7 @@ namespace Syncfusion.Pdf
         /// <summary>Imports pages first to last, both included.</summary>
         public void ImportPageRange(PdfLoadedDocument document, int startIndex, int endIndex)
         {
-            using var source = PdfReader.Open(new MemoryStream(document.Snapshot()), PdfDocumentOpenMode.Import);
+            var source = document.ImportSource();
             for (var i = startIndex; i <= endIndex; i++)
             {
                 Document.AddPage(source.Pages[i]);
@@ -312,6 +335,16 @@ namespace Syncfusion.Pdf
 
         protected override void BeforeSave()
         {
+            if (Conformance == PdfConformanceLevel.Pdf_A1B)
+            {
+                // PDFsharp writes an sRGB output intent for PDF/A; set once the pages are in, as it refuses imports after.
+                Document.SetPdfA();
+                // PDF/A-1 has no transparency: the groups that PDFsharp gives pages go.
+                foreach (var page in Document.Pages)
+                {
+                    page.Elements.Remove("/Group");
+                }
+            }
             if (Attachments.Count == 0)
             {
                 return;
@@ -651,23 +684,43 @@ namespace Syncfusion.Pdf.Security
         {
             Certificate = certificate;
             PageIndex = page.Index;
+            Name = signatureName;
             document.Signature = this;
         }
 
         internal PdfCertificate Certificate { get; }
         internal int PageIndex { get; }
+        internal string Name { get; }
+
+        /// <summary>PDFsharp names every signature field Signature1: the given name goes in its place in the saved bytes.</summary>
+        internal void Rename(MemoryStream output)
+        {
+            var text = XmpPacket.Text(output);
+            var index = text.LastIndexOf("/T(Signature1)", StringComparison.Ordinal) + "/T(".Length;
+            XmpPacket.Write(output, XmpPacket.Splice(text, index, "Signature1".Length, Name));
+        }
     }
 
-    /// <summary>Puts the stand-in's XMP into the written bytes before PDFsharp's signer hashes them.</summary>
-    internal class XmpPatchingSigner(IDigitalSigner signer, Action patchXmp) : IDigitalSigner
+    /// <summary>
+    /// Puts the stand-in's XMP and field name into the written bytes before PDFsharp's signer hashes them. They lie
+    /// behind the signature's contents, so the second signed range now ends at the file's new end.
+    /// </summary>
+    internal class XmpPatchingSigner(IDigitalSigner signer, MemoryStream output, Action patch) : IDigitalSigner
     {
         public string CertificateName => signer.CertificateName;
         public Task<int> GetSignatureSizeAsync() => signer.GetSignatureSizeAsync();
 
         public Task<byte[]> GetSignatureAsync(Stream stream)
         {
-            patchXmp();
-            return signer.GetSignatureAsync(stream);
+            patch();
+            var range = Regex.Match(XmpPacket.Text(output), @"/ByteRange\[0 (\d+) (\d+) \d+\] *", RegexOptions.RightToLeft);
+            var (first, second) = (int.Parse(range.Groups[1].Value), int.Parse(range.Groups[2].Value));
+            Encoding.ASCII.GetBytes($"/ByteRange[0 {first} {second} {output.Length - second}]".PadRight(range.Length)).CopyTo(output.GetBuffer(), range.Index);
+            var signed = new MemoryStream();
+            signed.Write(output.GetBuffer(), 0, first);
+            signed.Write(output.GetBuffer(), second, (int)output.Length - second);
+            signed.Position = 0;
+            return signer.GetSignatureAsync(signed);
         }
     }
 }

@@ -29,6 +29,25 @@ namespace obletec.Pdf.Common.Tests
             return stream.ToArray();
         }
 
+        /// <summary>A PDF written by hand from the bodies of its objects, numbered from 1; object 1 is the catalog.</summary>
+        public static byte[] RawPdf(params string[] objects)
+        {
+            var pdf = new StringBuilder("%PDF-1.4\n");
+            var offsets = new List<int>();
+            foreach (var body in objects)
+            {
+                offsets.Add(pdf.Length);
+                pdf.Append($"{offsets.Count} 0 obj\n{body}\nendobj\n");
+            }
+            var xref = pdf.Length;
+            pdf.Append($"xref\n0 {offsets.Count + 1}\n0000000000 65535 f \n").AppendJoin("", offsets.Select(o => $"{o:D10} 00000 n \n"));
+            pdf.Append($"trailer\n<</Size {offsets.Count + 1}/Root 1 0 R>>\nstartxref\n{xref}\n%%EOF");
+            return Encoding.ASCII.GetBytes(pdf.ToString());
+        }
+
+        /// <summary>The body of a stream object for RawPdf.</summary>
+        public static string Stream(string dictionary, string data) => $"<<{dictionary}/Length {data.Length}>>\nstream\n{data}\nendstream";
+
         public static byte[] Png(int width, int height, SKColor color)
         {
             using var bitmap = new SKBitmap(width, height);

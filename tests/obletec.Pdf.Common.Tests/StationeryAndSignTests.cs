@@ -61,19 +61,10 @@ namespace obletec.Pdf.Common.Tests
         [Fact]
         public async Task Stationery_FailsOnABasePdfWithoutPages()
         {
-            var pdf = new StringBuilder("%PDF-1.4\n");
-            var offsets = new List<int>();
-            foreach (var body in new[] { "<</Type/Catalog/Pages 2 0 R>>", "<</Type/Pages/Kids[]/Count 0>>" })
-            {
-                offsets.Add(pdf.Length);
-                pdf.Append($"{offsets.Count} 0 obj\n{body}\nendobj\n");
-            }
-            var xref = pdf.Length;
-            pdf.Append("xref\n0 3\n0000000000 65535 f \n").AppendJoin("", offsets.Select(o => $"{o:D10} 00000 n \n"));
-            pdf.Append($"trailer\n<</Size 3/Root 1 0 R>>\nstartxref\n{xref}\n%%EOF");
+            var pdf = Helpers.RawPdf("<</Type/Catalog/Pages 2 0 R>>", "<</Type/Pages/Kids[]/Count 0>>");
 
 #pragma warning disable CS0618
-            await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => Pdf.Stationery(Encoding.ASCII.GetBytes(pdf.ToString()), Helpers.Pdf((300, 200, XColors.Red))));
+            await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => Pdf.Stationery(pdf, Helpers.Pdf((300, 200, XColors.Red))));
 #pragma warning restore CS0618
         }
 
@@ -90,14 +81,20 @@ namespace obletec.Pdf.Common.Tests
                 Assert.Equal(SKColors.Red, page.GetPixel(150, 100));
                 Assert.Equal(SKColors.Black, page.GetPixel(20, 20));
             }
-            Assert.Contains("pdfaid:part=\"1\"", Encoding.Latin1.GetString(output));
+            var raw = Encoding.Latin1.GetString(output);
+            Assert.Contains("pdfaid:part=\"1\"", raw);
+            Assert.Contains("/OutputIntents", raw);
+            Assert.DoesNotContain("/Transparency", raw);
         }
 
         [Fact]
         public void DigitalSign_SignsAndWritesTheBrandingOrTheFixedCreator_KeepingTheDocumentsXmp()
         {
             var pfx = Helpers.Pfx("secret");
-            var invoice = new PdfZugferdService().CreateZugferdInvoice(new CreateRequest(BasePdf(1), Syncfusion.Pdf.ZugferdVersion.Version20, File.ReadAllBytes("Data/invoice.xml")));
+            // XMP larger than the packet PDFsharp writes.
+            var xmp = $"<x:xmpmeta xmlns:x=\"adobe:ns:meta/\"><rdf:RDF xmlns:rdf=\"http://www.w3.org/1999/02/22-rdf-syntax-ns#\"><rdf:Description rdf:about=\"\" xmlns:zf=\"urn:zf\" zf:DocumentFileName=\"{new string('x', 3000)}\"/></rdf:RDF></x:xmpmeta>";
+            var invoice = Helpers.RawPdf("<</Type/Catalog/Pages 2 0 R/Metadata 4 0 R>>", "<</Type/Pages/Kids[3 0 R]/Count 1>>",
+                "<</Type/Page/Parent 2 0 R/MediaBox[0 0 300 200]>>", Helpers.Stream("/Type/Metadata/Subtype/XML", xmp));
 
             var branded = Pdf.DigitalSign(new SignRequest(invoice, new SignOptions(pfx, "secret"), new Branding("Fabrikam Studio", "Fabrikam PDF")));
             var plain = Pdf.DigitalSign(new SignRequest(BasePdf(1), new SignOptions(pfx, "secret"), null));
@@ -107,7 +104,7 @@ namespace obletec.Pdf.Common.Tests
             using var brandedPdf = Helpers.Open(branded);
             using var plainPdf = Helpers.Open(plain);
             Assert.Equal("Fabrikam Studio", brandedPdf.Info.Creator);
-            Assert.Contains("zf:DocumentFileName=\"factur-x.xml\"", Encoding.Latin1.GetString(branded));
+            Assert.Contains($"zf:DocumentFileName=\"{new string('x', 3000)}\"", Encoding.Latin1.GetString(branded));
             Assert.Equal("Created by Fabrikam API Service.", plainPdf.Info.Creator);
         }
 

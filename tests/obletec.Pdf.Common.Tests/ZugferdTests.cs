@@ -1,5 +1,7 @@
 using System.Text;
+using System.Text.RegularExpressions;
 using PdfSharp.Drawing;
+using SkiaSharp;
 using Syncfusion.Pdf;
 using Xunit;
 
@@ -28,15 +30,25 @@ namespace obletec.Pdf.Common.Tests
         }
 
         [Fact]
-        public void ExtractPdf_KeepsThePagesAndDropsTheAttachments()
+        public void ExtractPdf_KeepsThePagesAndDropsTheAttachments_AndWhatPagesShareStaysOneObject()
         {
-            var invoice = _service.CreateZugferdInvoice(new CreateRequest(TwoPages, ZugferdVersion.Version20, Invoice));
+            using var source = new PdfSharp.Pdf.PdfDocument();
+            var image = XImage.FromStream(new MemoryStream(Helpers.Png(10, 10, SKColors.Red)));
+            for (var i = 0; i < 2; i++)
+            {
+                using var graphics = XGraphics.FromPdfPage(source.AddPage());
+                graphics.DrawImage(image, 0, 0, 10, 10);
+            }
+            using var stream = new MemoryStream();
+            source.Save(stream);
+            var invoice = _service.CreateZugferdInvoice(new CreateRequest(stream.ToArray(), ZugferdVersion.Version20, Invoice));
 
             var pdf = _service.ExtractPdf(new ExtractRequest(invoice));
 
             Assert.Empty(_service.ExtractAttachments(new ExtractRequest(pdf)));
             using var document = Helpers.Open(pdf);
             Assert.Equal(2, document.PageCount);
+            Assert.Single(Regex.Matches(Encoding.Latin1.GetString(pdf), "/Subtype/Image"));
         }
 
         [Fact]
