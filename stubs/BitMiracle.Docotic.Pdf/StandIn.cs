@@ -171,7 +171,10 @@ namespace BitMiracle.Docotic.Pdf
             }
         }
 
-        /// <summary>Form fields become page content (each widget's normal appearance is drawn there) and the form goes.</summary>
+        /// <summary>
+        /// Form fields become page content and the form goes: each widget's normal appearance (for a checkbox or
+        /// radio button the state that /AS names) is drawn into its /Rect; hidden widgets go without being drawn.
+        /// </summary>
         public void FlattenControls()
         {
             var count = 0;
@@ -185,16 +188,17 @@ namespace BitMiracle.Docotic.Pdf
                     {
                         continue;
                     }
-                    if (widget.Elements.GetDictionary("/AP")?.Elements.GetDictionary("/N") is { Stream: not null, Reference: not null } appearance)
+                    var normal = widget.Elements.GetDictionary("/AP")?.Elements.GetDictionary("/N");
+                    var appearance = normal?.Stream == null ? normal?.Elements.GetDictionary(widget.Elements.GetName("/AS")) : normal;
+                    const int hidden = 2;
+                    if ((widget.Elements.GetInteger("/F") & hidden) == 0 && appearance is { Stream: not null, Reference: not null }
+                        && Placement(widget.Elements.GetRectangle("/Rect"), appearance) is { } placement)
                     {
                         var name = "/Flattened" + count++;
                         var xObjects = page.Resources.Elements.GetDictionary("/XObject") ?? new PdfDictionary(_document);
                         page.Resources.Elements["/XObject"] = xObjects;
                         xObjects.Elements[name] = appearance.Reference;
-                        var rect = widget.Elements.GetRectangle("/Rect");
-                        var box = appearance.Elements.GetRectangle("/BBox");
-                        page.Contents.AppendContent().CreateStream(Encoding.ASCII.GetBytes(
-                            FormattableString.Invariant($"q 1 0 0 1 {rect.X1 - box.X1} {rect.Y1 - box.Y1} cm {name} Do Q")));
+                        page.Contents.AppendContent().CreateStream(Encoding.ASCII.GetBytes($"q {placement} cm {name} Do Q"));
                     }
                     annotations!.Elements.Remove(item);
                 }
@@ -202,9 +206,33 @@ namespace BitMiracle.Docotic.Pdf
             _document.Internals.Catalog.Elements.Remove("/AcroForm");
         }
 
-        /// <summary>Resource names that a page's content never uses are dropped from the page's resources.</summary>
+        /// <summary>
+        /// The matrix that maps the appearance's /BBox, as its /Matrix turns it, onto the widget's /Rect; null where
+        /// either has no area.
+        /// </summary>
+        private static string? Placement(PdfRectangle rect, PdfDictionary appearance)
+        {
+            var box = appearance.Elements.GetRectangle("/BBox");
+            var matrix = appearance.Elements.GetArray("/Matrix");
+            var m = Enumerable.Range(0, 6).Select(i => matrix?.Elements.GetReal(i) ?? (i is 0 or 3 ? 1 : 0)).ToArray();
+            var corners = new[] { (box.X1, box.Y1), (box.X1, box.Y2), (box.X2, box.Y1), (box.X2, box.Y2) }
+                .Select(c => (X: m[0] * c.Item1 + m[2] * c.Item2 + m[4], Y: m[1] * c.Item1 + m[3] * c.Item2 + m[5])).ToList();
+            var (left, bottom) = (corners.Min(c => c.X), corners.Min(c => c.Y));
+            var (width, height) = (corners.Max(c => c.X) - left, corners.Max(c => c.Y) - bottom);
+            var (rectLeft, rectBottom) = (Math.Min(rect.X1, rect.X2), Math.Min(rect.Y1, rect.Y2));
+            var (scaleX, scaleY) = (Math.Abs(rect.X2 - rect.X1) / width, Math.Abs(rect.Y2 - rect.Y1) / height);
+            return width > 0 && height > 0 && scaleX > 0 && scaleY > 0
+                ? FormattableString.Invariant($"{scaleX} 0 0 {scaleY} {rectLeft - left * scaleX} {rectBottom - bottom * scaleY}")
+                : null;
+        }
+
+        /// <summary>
+        /// Resource names that no page's content uses are dropped from the resources; a dictionary that several
+        /// pages share keeps what any of them draws.
+        /// </summary>
         public void RemoveUnusedResources()
         {
+            var used = new Dictionary<PdfDictionary, HashSet<string>>(ReferenceEqualityComparer.Instance);
             foreach (var page in SharpPages)
             {
                 var resources = page.Elements.GetDictionary("/Resources");
@@ -214,13 +242,17 @@ namespace BitMiracle.Docotic.Pdf
                 }
                 var content = string.Concat(page.Contents.Elements.Select(c => c is PdfReference r ? r.Value : c)
                     .OfType<PdfDictionary>().Select(s => Encoding.Latin1.GetString(s.Stream.UnfilteredValue)));
-                var used = Regex.Matches(content, @"/([^\s/\[\]<>(){}%]+)").Select(m => "/" + m.Groups[1].Value).ToHashSet();
+                var names = Regex.Matches(content, @"/([^\s/\[\]<>(){}%]+)").Select(m => "/" + m.Groups[1].Value).ToHashSet();
                 foreach (var category in ResourceCategories.Select(resources.Elements.GetDictionary).OfType<PdfDictionary>())
                 {
-                    foreach (var name in category.Elements.Keys.Where(k => !used.Contains(k)).ToList())
-                    {
-                        category.Elements.Remove(name);
-                    }
+                    (used.TryGetValue(category, out var set) ? set : used[category] = []).UnionWith(names);
+                }
+            }
+            foreach (var (category, names) in used)
+            {
+                foreach (var name in category.Elements.Keys.Where(k => !names.Contains(k)).ToList())
+                {
+                    category.Elements.Remove(name);
                 }
             }
         }

@@ -75,6 +75,28 @@ namespace obletec.Pdf.Common.Tests
         }
 
         [Fact]
+        public async Task Compress_KeepsWhatSharedResourcesServe_AndDrawsTheCheckedStateIntoItsRect_ButNoHiddenWidget()
+        {
+            // Both pages use resources 5; on page 2 a checkbox (10 pt box, 40 pt rect) ticked and a hidden field.
+            string Page(string content, string annots = "") => $"<</Type/Page/Parent 2 0 R/MediaBox[0 0 200 200]/Resources 5 0 R/Contents {content}{annots}>>";
+            string Form(string data) => Helpers.Stream("/Subtype/Form/BBox[0 0 10 10]", data);
+            var input = Helpers.RawPdf("<</Type/Catalog/Pages 2 0 R>>", "<</Type/Pages/Kids[3 0 R 4 0 R]/Count 2>>",
+                Page("8 0 R"), Page("9 0 R", "/Annots[6 0 R 7 0 R]"), "<</XObject<</FA 10 0 R/FB 11 0 R>>>>",
+                "<</Subtype/Widget/Rect[100 100 140 140]/AS/Yes/AP<</N<</Yes 12 0 R/Off 13 0 R>>>>>>",
+                "<</Subtype/Widget/F 2/Rect[10 150 60 190]/AP<</N 12 0 R>>>>", Helpers.Stream("", "/FA Do"), Helpers.Stream("", "/FB Do"),
+                Form("1 0 0 rg 0 0 9 9 re f"), Form("0 0 1 rg 0 0 9 9 re f"), Form("0 g 0 0 10 10 re f"), Form(""));
+
+            var output = await Pdf.Compress(new DefaultCompressRequest { PDFFile = input });
+
+            using var first = Helpers.Render(output, 0);
+            using var second = Helpers.Render(output, 1);
+            Assert.Equal(SKColors.Red, first.GetPixel(5, 195));
+            Assert.Equal(SKColors.Blue, second.GetPixel(5, 195));
+            Assert.Equal(SKColors.Black, second.GetPixel(135, 65));
+            Assert.Equal(SKColors.White, second.GetPixel(35, 30));
+        }
+
+        [Fact]
         public async Task ClearXMPData_KeepsThePdfADeclaration()
         {
             using var document = new PdfSharp.Pdf.PdfDocument();
