@@ -696,8 +696,11 @@ namespace Syncfusion.Pdf.Security
         internal void Rename(MemoryStream output)
         {
             var text = XmpPacket.Text(output);
-            var index = text.LastIndexOf("/T(Signature1)", StringComparison.Ordinal) + "/T(".Length;
-            XmpPacket.Write(output, XmpPacket.Splice(text, index, "Signature1".Length, Name));
+            var index = text.LastIndexOf("/T(Signature1)", StringComparison.Ordinal);
+            if (index >= 0)
+            {
+                XmpPacket.Write(output, XmpPacket.Splice(text, index + "/T(".Length, "Signature1".Length, Name));
+            }
         }
     }
 
