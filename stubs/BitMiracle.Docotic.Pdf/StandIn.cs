@@ -281,7 +281,7 @@ namespace BitMiracle.Docotic.Pdf
             _document.Save(output, false);
             if (Metadata.Packet is { } packet)
             {
-                XmpPacket.Replace(output, _ => XmpPacket.Compact(packet));
+                XmpPacket.Write(output, XmpPacket.Replace(XmpPacket.Text(output), _ => XmpPacket.Compact(packet)));
             }
             stream.Write(output.GetBuffer(), 0, (int)output.Length);
         }

@@ -10,21 +10,23 @@ internal static class XmpPacket
     public const string Begin = "<?xpacket begin=\"\uFEFF\" id=\"W5M0MpCehiHzreSzNTczkc9d\"?>";
     private const string End = "<?xpacket end=\"w\"?>";
 
-    /// <summary>build gets the last packet in the saved PDF and gives the one to write, without its end instruction.</summary>
-    public static void Replace(MemoryStream pdf, Func<string, string> build)
+    /// <summary>
+    /// The saved PDF (see Text) with the packet that build gives in place of its last one; build gets that packet and
+    /// gives the one to write, without its end instruction.
+    /// </summary>
+    public static string Replace(string pdf, Func<string, string> build)
     {
-        var text = Text(pdf);
-        var start = text.LastIndexOf("<?xpacket begin=", StringComparison.Ordinal);
-        var endTag = start < 0 ? -1 : text.IndexOf("<?xpacket end=", start, StringComparison.Ordinal);
+        var start = pdf.LastIndexOf("<?xpacket begin=", StringComparison.Ordinal);
+        var endTag = start < 0 ? -1 : pdf.IndexOf("<?xpacket end=", start, StringComparison.Ordinal);
         if (endTag < 0)
         {
-            return;
+            return pdf;
         }
-        var end = text.IndexOf("?>", endTag, StringComparison.Ordinal) + 2;
-        var packet = Encoding.Latin1.GetString(Encoding.UTF8.GetBytes(build(Encoding.UTF8.GetString(pdf.GetBuffer(), start, end - start)) + End));
-        var length = new Regex(@"/Length (\d+)", RegexOptions.RightToLeft).Match(text, start).Groups[1];
-        text = Splice(text, start, end - start, packet);
-        Write(pdf, Splice(text, length.Index, length.Length, (int.Parse(length.Value) + packet.Length - (end - start)).ToString()));
+        var end = pdf.IndexOf("?>", endTag, StringComparison.Ordinal) + 2;
+        var packet = Encoding.Latin1.GetString(Encoding.UTF8.GetBytes(build(Encoding.UTF8.GetString(Encoding.Latin1.GetBytes(pdf[start..end]))) + End));
+        var length = new Regex(@"/Length (\d+)", RegexOptions.RightToLeft).Match(pdf, start).Groups[1];
+        pdf = Splice(pdf, start, end - start, packet);
+        return Splice(pdf, length.Index, length.Length, (int.Parse(length.Value) + packet.Length - (end - start)).ToString());
     }
 
     /// <summary>The saved PDF as text, one character a byte.</summary>

@@ -186,10 +186,13 @@ namespace Syncfusion.Pdf
             Document.Internals.Catalog.Elements.Remove("/Metadata");
             Security.Apply(Document);
             using var output = new MemoryStream();
-            void Patch()
+            // The saved bytes, read and written once: the stand-in's XMP and, when signing, the field's name go in.
+            string Patch()
             {
-                XmpPacket.Replace(output, BuildXmp);
-                Signature?.Rename(output);
+                var text = XmpPacket.Replace(XmpPacket.Text(output), BuildXmp);
+                text = Signature?.Rename(text) ?? text;
+                XmpPacket.Write(output, text);
+                return text;
             }
             if (Signature != null)
             {
@@ -692,15 +695,11 @@ namespace Syncfusion.Pdf.Security
         internal int PageIndex { get; }
         internal string Name { get; }
 
-        /// <summary>PDFsharp names every signature field Signature1: the given name goes in its place in the saved bytes.</summary>
-        internal void Rename(MemoryStream output)
+        /// <summary>PDFsharp names every signature field Signature1: the given name goes in its place in the saved PDF.</summary>
+        internal string Rename(string pdf)
         {
-            var text = XmpPacket.Text(output);
-            var index = text.LastIndexOf("/T(Signature1)", StringComparison.Ordinal);
-            if (index >= 0)
-            {
-                XmpPacket.Write(output, XmpPacket.Splice(text, index + "/T(".Length, "Signature1".Length, Name));
-            }
+            var index = pdf.LastIndexOf("/T(Signature1)", StringComparison.Ordinal);
+            return index < 0 ? pdf : XmpPacket.Splice(pdf, index + "/T(".Length, "Signature1".Length, Name);
         }
     }
 
@@ -708,15 +707,14 @@ namespace Syncfusion.Pdf.Security
     /// Puts the stand-in's XMP and field name into the written bytes before PDFsharp's signer hashes them. They lie
     /// behind the signature's contents, so the second signed range now ends at the file's new end.
     /// </summary>
-    internal class XmpPatchingSigner(IDigitalSigner signer, MemoryStream output, Action patch) : IDigitalSigner
+    internal class XmpPatchingSigner(IDigitalSigner signer, MemoryStream output, Func<string> patch) : IDigitalSigner
     {
         public string CertificateName => signer.CertificateName;
         public Task<int> GetSignatureSizeAsync() => signer.GetSignatureSizeAsync();
 
         public Task<byte[]> GetSignatureAsync(Stream stream)
         {
-            patch();
-            var range = Regex.Match(XmpPacket.Text(output), @"/ByteRange\[0 (\d+) (\d+) \d+\] *", RegexOptions.RightToLeft);
+            var range = Regex.Match(patch(), @"/ByteRange\[0 (\d+) (\d+) \d+\] *", RegexOptions.RightToLeft);
             var (first, second) = (int.Parse(range.Groups[1].Value), int.Parse(range.Groups[2].Value));
             Encoding.ASCII.GetBytes($"/ByteRange[0 {first} {second} {output.Length - second}]".PadRight(range.Length)).CopyTo(output.GetBuffer(), range.Index);
             var signed = new MemoryStream();
