@@ -11,9 +11,10 @@ namespace obletec.Pdf.Common
 
         public static void ExtractResources(string folder)
         {
+            var path = Path.GetFullPath(folder);
             lock (Extracted)
             {
-                if (Extracted.Contains(Path.GetFullPath(folder)))
+                if (Extracted.Contains(path))
                 {
                     return;
                 }
@@ -25,7 +26,7 @@ namespace obletec.Pdf.Common
                     using var file = File.Create(Path.Combine(folder, name));
                     resource.CopyTo(file);
                 }
-                Extracted.Add(Path.GetFullPath(folder));
+                Extracted.Add(path);
             }
         }
     }
