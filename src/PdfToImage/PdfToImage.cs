@@ -8,6 +8,7 @@ namespace obletec.Pdf.Common.PdfToImage
     {
         public async Task<List<File>> ConvertPDFtoImagesAsync(obletec.Pdf.DataObjects.PdfToImage.JobOptions options)
         {
+            PdfiumResolver.Resolve -= Resolver.PdfiumResolver_Resolve;
             PdfiumResolver.Resolve += Resolver.PdfiumResolver_Resolve;
 
             List<File> l_lstFiles = new List<File>();
@@ -19,7 +20,7 @@ namespace obletec.Pdf.Common.PdfToImage
                     {
                         foreach (var i in options.PagesToConvert)
                         {
-                            if (i > document.PageCount) break;
+                            if (i > document.PageCount) continue;
                             using (var image = document.Render(i - 1, (int)document.PageSizes[i - 1].Width, (int)document.PageSizes[i - 1].Height, options.DpiX, options.DpiY, PdfRenderFlags.CorrectFromDpi))
                             {
                                 using (MemoryStream ms = new MemoryStream())

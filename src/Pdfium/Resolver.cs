@@ -11,14 +11,14 @@ namespace obletec.Pdf.Common.Pdfium
             var isAzure = !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("WEBSITE_INSTANCE_ID"));
             if (!isAzure)
             {
-                if (Environment.Is64BitOperatingSystem)
-                    e.PdfiumFileName = @"C:\work\obletec\365obletec Pdf\Pdfium-Native\x64\pdfium.dll";
+                if (Environment.Is64BitProcess)
+                    e.PdfiumFileName = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "runtimes", "win-x64", "native", "pdfium.dll");
                 else
-                    e.PdfiumFileName = @"C:\work\obletec\365obletec Pdf\Pdfium-Native\x86\pdfium.dll";
+                    e.PdfiumFileName = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "runtimes", "win-x86", "native", "pdfium.dll");
             }
             else
             {
-                if (Environment.Is64BitOperatingSystem)
+                if (Environment.Is64BitProcess)
                     e.PdfiumFileName = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "runtimes", "win-x64", "native", "pdfium.dll");
                 else
                     e.PdfiumFileName = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "runtimes", "win-x86", "native", "pdfium.dll");

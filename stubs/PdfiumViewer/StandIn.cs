@@ -16,8 +16,8 @@ namespace PdfiumViewer
     public delegate void PdfiumResolveEventHandler(object? sender, PdfiumResolveEventArgs e);
 
     /// <summary>
-    /// Asks its handlers for a PDFium library file. A file that exists is loaded in place of the PDFium that
-    /// PDFtoImage brings; otherwise the package's own is used.
+    /// Asks its handlers for a PDFium library file. A file that loads on this machine is used in place of the PDFium
+    /// that PDFtoImage brings; otherwise (no such file, or one built for another system) the package's own is used.
     /// </summary>
     public static class PdfiumResolver
     {
@@ -29,13 +29,13 @@ namespace PdfiumViewer
         {
             var args = new PdfiumResolveEventArgs();
             Resolve?.Invoke(null, args);
-            if (_resolverSet || args.PdfiumFileName is not { } fileName || !File.Exists(fileName))
+            if (_resolverSet || args.PdfiumFileName is not { } fileName || !NativeLibrary.TryLoad(fileName, out var library))
             {
                 return;
             }
             _resolverSet = true;
             NativeLibrary.SetDllImportResolver(typeof(Conversion).Assembly,
-                (name, _, _) => name.Contains("pdfium", StringComparison.OrdinalIgnoreCase) ? NativeLibrary.Load(fileName) : IntPtr.Zero);
+                (name, _, _) => name.Contains("pdfium", StringComparison.OrdinalIgnoreCase) ? library : IntPtr.Zero);
         }
     }
 

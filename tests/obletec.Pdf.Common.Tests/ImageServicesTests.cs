@@ -31,15 +31,19 @@ namespace obletec.Pdf.Common.Tests
         }
 
         [Fact]
-        public async Task PagesToConvert_StopsAtAPagePastTheEnd_AndBothServicesAgree()
+        public async Task PagesToConvert_SkipsAPagePastTheEnd_AndBothServicesAgree()
         {
-            var first = await new PdfToImageService(new PageJob { FileBytes = ThreePages, PagesToConvert = [2, 5] }).StartConvertionAsync();
-            var second = await new PDFtoImageService(new PageJob { FileBytes = ThreePages, PagesToConvert = [2, 5] }).StartConvertionAsync();
+            var first = await new PdfToImageService(new PageJob { FileBytes = ThreePages, PagesToConvert = [5, 2] }).StartConvertionAsync();
+            var second = await new PDFtoImageService(new PageJob { FileBytes = ThreePages, PagesToConvert = [5, 2] }).StartConvertionAsync();
 
             Assert.Single(first.Files);
             using var png = SKBitmap.Decode(first.Files[0].Data);
             Assert.Equal(SKColors.Lime, png.GetPixel(10, 10));
             Assert.Equal(first.Files[0].Data, Assert.Single(second.Files).Data);
+            // The PDFium file named for the app is one that the PDFium package puts beside it.
+            var pdfium = new PdfiumViewer.PdfiumResolveEventArgs();
+            Pdfium.Resolver.PdfiumResolver_Resolve(null, pdfium);
+            Assert.True(System.IO.File.Exists(pdfium.PdfiumFileName));
         }
 
         [Fact]
