@@ -15,6 +15,8 @@ namespace obletec.Pdf.Common
     public class PdfZugferdService
     {
         private readonly string ZugferdFilePath;
+        // The invoice's file names that ZUGFeRD 1 and 2 / Factur-X fix; compared ignoring case.
+        private static readonly string[] ZugferdFileNames = { "ZUGFeRD-invoice.xml", "factur-x.xml", "xrechnung.xml" };
 
         public PdfZugferdService()
         {
@@ -134,7 +136,7 @@ namespace obletec.Pdf.Common
 
         public byte[] ExtractZugferdInvoice(IExtractRequest request)
         {
-            if (Encoding.UTF8.GetString(request.BasePdf.AsSpan(0, 5)).StartsWith("<?xml"))
+            if (Encoding.UTF8.GetString(request.BasePdf.AsSpan(0, Math.Min(5, request.BasePdf.Length))).TrimStart('\uFEFF', ' ', '\t', '\r', '\n').StartsWith("<"))
                 return request.BasePdf;
 
             using (PdfLoadedDocument lDoc = new PdfLoadedDocument(request.BasePdf))
@@ -143,7 +145,8 @@ namespace obletec.Pdf.Common
 
                 foreach (PdfAttachment lAttachment in lDoc.Attachments)
                 {
-                    return lAttachment.Data;
+                    if (ZugferdFileNames.Contains(lAttachment.FileName, StringComparer.OrdinalIgnoreCase))
+                        return lAttachment.Data;
                 }
             }
             return null;
@@ -166,10 +169,10 @@ namespace obletec.Pdf.Common
             var result = new List<ZugferdValidationItem>();
             byte[] zugferdFile = null;
 
-            var fileExtension = Encoding.UTF8.GetString(request.BasePdf.AsSpan(0, 5));
+            var fileExtension = Encoding.UTF8.GetString(request.BasePdf.AsSpan(0, Math.Min(5, request.BasePdf.Length)));
             if (fileExtension.StartsWith("%PDF-"))
                 zugferdFile = ExtractZugferdInvoice(request);
-            else if (fileExtension.StartsWith("<?xml"))
+            else if (fileExtension.TrimStart('\uFEFF', ' ', '\t', '\r', '\n').StartsWith("<"))
                 zugferdFile = request.BasePdf;
 
             if (zugferdFile == null)

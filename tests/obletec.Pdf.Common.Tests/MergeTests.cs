@@ -23,7 +23,7 @@ namespace obletec.Pdf.Common.Tests
             var settings = new InternalDocumentSettings
             {
                 Title = "Q4",
-                Attachments = [new Attachment("notes.txt", "hello"u8.ToArray(), "text/plain", "Notes")],
+                Attachments = [new Attachment("notes.txt", "hello"u8.ToArray(), "text/plain", "Notes"), new Attachment("factur-x.xml", "<x/>"u8.ToArray(), "text/xml")],
                 BrandingOptions = new Branding("Fabrikam Studio", "Fabrikam PDF")
             };
 
@@ -39,6 +39,7 @@ namespace obletec.Pdf.Common.Tests
             }
             Assert.Equal([SKColors.Red, SKColors.Lime], new[] { 0, 1 }.Select(i => Helpers.Render(merged, i).GetPixel(150, 100)));
             Assert.Equal("hello"u8.ToArray(), new PdfZugferdService().ExtractAttachments(new ExtractRequest(merged))["notes.txt"]);
+            Assert.Equal("<x/>"u8.ToArray(), new PdfZugferdService().ExtractZugferdInvoice(new ExtractRequest(merged)));
             var raw = Encoding.Latin1.GetString(merged);
             Assert.Contains("/Subtype/text#2Fplain", raw);
             Assert.Contains("xmp:CreatorTool=\"Fabrikam Studio\"", raw);

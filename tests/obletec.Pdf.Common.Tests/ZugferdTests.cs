@@ -70,6 +70,8 @@ namespace obletec.Pdf.Common.Tests
             var response = _service.ExtractAndValidateZugferdInvoice(new ExtractRequest(pdf));
             Assert.Empty(response.ValidationResult);
             Assert.Equal(Invoice, response.ZUGFeRDXml);
+            // An invoice with a byte order mark and no declaration is XML too.
+            Assert.Empty(_service.ExtractAndValidateZugferdInvoice(new ExtractRequest([.. Encoding.UTF8.GetPreamble(), .. Changed("<?xml version=\"1.0\" encoding=\"UTF-8\"?>", "")])).ValidationResult);
             // Services constructed while others validate leave the schema files alone.
             Parallel.For(0, 16, i => Assert.Empty((i % 2 == 0 ? new PdfZugferdService() : _service).ValidateZugferd(new ExtractRequest(Invoice))));
         }
