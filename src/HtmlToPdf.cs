@@ -115,8 +115,8 @@ namespace obletec.Pdf.Common
                     break;
                 case PDFPageSize.A6:
                 {
-                    width = 2551;
-                    height = 3295;
+                    width = 1476;
+                    height = 2079;
                 }
                     break;
                 case PDFPageSize.B0:
@@ -169,20 +169,20 @@ namespace obletec.Pdf.Common
                     break;
                 case PDFPageSize.B8:
                 {
-                    width = 514;
+                    width = 614;
                     height = 874;
                 }
                     break;
                 case PDFPageSize.Letter:
                 {
-                    width = 3300;
-                    height = 5100;
+                    width = 2551;
+                    height = 3300;
                 }
                     break;
                 case PDFPageSize.Legal:
                 {
-                    width = 4205;
-                    height = 2551;
+                    width = 2551;
+                    height = 4205;
                 }
                     break;
             }
