@@ -86,7 +86,7 @@ namespace obletec.Pdf.Common.Helper
                     newHeight = height;
                 }
                 newSize = new SizeF(newWidth, newHeight);
-                SkiaSharp.SKBitmap newBitmap = new SkiaSharp.SKBitmap(newWidth, newHeight);
+                using SkiaSharp.SKBitmap newBitmap = new SkiaSharp.SKBitmap(newWidth, newHeight);
                 using (SkiaSharp.SKImage image = SkiaSharp.SKImage.FromBitmap(bitmap))
                 using (SkiaSharp.SKCanvas resizeCanvas = new SkiaSharp.SKCanvas(newBitmap))
                 {
