@@ -136,7 +136,7 @@ namespace obletec.Pdf.Common
 
         public byte[] ExtractZugferdInvoice(IExtractRequest request)
         {
-            if (Encoding.UTF8.GetString(request.BasePdf.AsSpan(0, Math.Min(5, request.BasePdf.Length))).TrimStart('\uFEFF', ' ', '\t', '\r', '\n').StartsWith("<"))
+            if (FileStart(request.BasePdf).StartsWith("<"))
                 return request.BasePdf;
 
             using (PdfLoadedDocument lDoc = new PdfLoadedDocument(request.BasePdf))
@@ -161,6 +161,10 @@ namespace obletec.Pdf.Common
             };
         }
 
+        // The first five bytes as text, without a byte order mark or XML whitespace before them.
+        private static string FileStart(byte[] file) =>
+            Encoding.UTF8.GetString(file.AsSpan(0, Math.Min(5, file.Length))).TrimStart('\uFEFF', ' ', '\t', '\r', '\n');
+
         public List<ZugferdValidationItem> ValidateZugferd(IExtractRequest request)
         {
             if (request.BasePdf == null || request.BasePdf.Length == 0)
@@ -169,10 +173,10 @@ namespace obletec.Pdf.Common
             var result = new List<ZugferdValidationItem>();
             byte[] zugferdFile = null;
 
-            var fileExtension = Encoding.UTF8.GetString(request.BasePdf.AsSpan(0, Math.Min(5, request.BasePdf.Length)));
+            var fileExtension = FileStart(request.BasePdf);
             if (fileExtension.StartsWith("%PDF-"))
                 zugferdFile = ExtractZugferdInvoice(request);
-            else if (fileExtension.TrimStart('\uFEFF', ' ', '\t', '\r', '\n').StartsWith("<"))
+            else if (fileExtension.StartsWith("<"))
                 zugferdFile = request.BasePdf;
 
             if (zugferdFile == null)

@@ -8,21 +8,11 @@ namespace obletec.Pdf.Common.Pdfium
         {
             // Needed because of: 
             // '..'.....pdfium.dll geladen werden konnte oder eine Abhängigkeit fehlt. Weitere Informationen finden Sie im Abschnitt "Hilfe und Support".
-            var isAzure = !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("WEBSITE_INSTANCE_ID"));
-            if (!isAzure)
-            {
-                if (Environment.Is64BitProcess)
-                    e.PdfiumFileName = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "runtimes", "win-x64", "native", "pdfium.dll");
-                else
-                    e.PdfiumFileName = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "runtimes", "win-x86", "native", "pdfium.dll");
-            }
+            // In the cloud and elsewhere alike, the PDFium package puts the library beside the assembly.
+            if (Environment.Is64BitProcess)
+                e.PdfiumFileName = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "runtimes", "win-x64", "native", "pdfium.dll");
             else
-            {
-                if (Environment.Is64BitProcess)
-                    e.PdfiumFileName = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "runtimes", "win-x64", "native", "pdfium.dll");
-                else
-                    e.PdfiumFileName = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "runtimes", "win-x86", "native", "pdfium.dll");
-            }
+                e.PdfiumFileName = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "runtimes", "win-x86", "native", "pdfium.dll");
         }
     }
 }
