@@ -219,7 +219,7 @@ namespace obletec.Pdf.Common
                         {
                             result.Add( new ZugferdValidationItem()
                             {
-                                Severity = obletec.Pdf.Model.Enums.General.Severity.Error,
+                                Severity = Severity.Error,
                                 Message = node.SelectSingleNode("svrl:text", nsmgr)?.InnerText?.Replace("\n", "").Replace("\t", "").Replace("\r", "").Trim() ?? "No Information"
                             });
                             Debug.WriteLine(node.SelectSingleNode("svrl:text", nsmgr)?.InnerText?.Replace("\n", "").Replace("\t", "").Replace("\r", "").Trim());

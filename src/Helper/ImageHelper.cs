@@ -14,7 +14,7 @@ namespace obletec.Pdf.Common.Helper
             using (SkiaSharp.SKBitmap imageBitmap = SkiaSharp.SKBitmap.Decode(imageBytes))
             {
                 // Degrees are converted to radians for Math.Cos and Math.Sin.
-                double angle = (double)(rotationAngle * Math.PI / 180);
+                double angle = rotationAngle * Math.PI / 180;
 
                 // Absolute values keep the bounding box positive for any quadrant; e.g. a 100x50
                 // image at 90 degrees gives cos 0 and sin 1, so a 50x100 canvas.

@@ -231,7 +231,7 @@ namespace obletec.Pdf.Common.ImageToPdf
                         using PdfBitmap pdfImg = new PdfBitmap(imgMs);
                         // The client size is the drawable area of the page, which is the bound the
                         // image is fitted into.
-                        float originalWidth = ((PdfPageBase)page).Graphics.ClientSize.Width, originalHeight = ((PdfPageBase)page).Graphics.ClientSize.Height;
+                        float originalWidth = g.ClientSize.Width, originalHeight = g.ClientSize.Height;
                         // Image dimensions are taken from SkiaSharp in pixels and compared
                         // directly with page points, so one pixel is treated as one point.
                         float width = img.Width, height = img.Height;
