@@ -47,8 +47,7 @@ namespace obletec.Pdf.Common
                     OnlyMedia = "screen"
                 };
 
-                List<ConfigurationResource> jobConfigurations = new List<ConfigurationResource> { jobConfig };
-                config.Styles = jobConfigurations.ToArray();
+                config.Styles = new[] { jobConfig };
             }
 
             if (request.PaperSize != PDFPageSize.None)
@@ -60,8 +59,7 @@ namespace obletec.Pdf.Common
             var apiKey = request.PDFReactorApiKey;
             var connectionSettings = new ConnectionSettings(url, apiKey);
 
-            var output = await convert.Convert(config, connectionSettings, CancellationToken.None);
-            return output;
+            return await convert.Convert(config, connectionSettings, CancellationToken.None);
         }
 
         private static string Base64Decode(string base64EncodedData)

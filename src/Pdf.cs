@@ -294,7 +294,7 @@ namespace obletec.Pdf.Common
                 // Remembers where this file's pages will start in the merged document, so that
                 // only the newly imported pages get this file's rotation. For example, with 3
                 // pages already merged and a 2-page file, indexes 3 and 4 are rotated.
-                pageCount = pdf.PageCount == 0 ? 0 : pdf.PageCount;
+                pageCount = pdf.PageCount;
                 using var currentPdf = new PdfLoadedDocument(fileMergeOption.Data);
                 currentPdf.EnableMemoryOptimization = true;
                 // Imports every page of the current file. The end index is the last page, as
@@ -532,7 +532,7 @@ namespace obletec.Pdf.Common
                     // may affect a signature applied earlier.
                     documentBytes = await Compress(new DefaultCompressRequest()
                     {
-                        PDFFile = stream.ToArray()
+                        PDFFile = documentBytes
                     });
                 }
                 

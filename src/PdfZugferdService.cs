@@ -250,8 +250,7 @@ namespace obletec.Pdf.Common
 
             var outputDestination = new net.sf.saxon.s9api.XdmDestination();
             transformer.transform(source, outputDestination);
-            var output = outputDestination.getXdmNode().ToString();
-            return output;
+            return outputDestination.getXdmNode().ToString();
         }
 
         private string GetResourceFileName(string resourceName)

@@ -260,9 +260,6 @@ namespace obletec.Pdf.Common.ImageToPdf
                     // The document is saved before it is closed, since closing with true releases
                     // its resources.
                     doc.Save(ms);
-                    // Resetting the position is not needed for ToArray, which copies the whole
-                    // buffer regardless of position.
-                    ms.Position = 0;
                     doc.Close(true);
                     // The result is always returned as a single PDF file with the PDF MIME type.
                     return new File

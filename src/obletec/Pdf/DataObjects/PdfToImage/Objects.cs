@@ -73,8 +73,7 @@ namespace obletec.Pdf.DataObjects.PdfToImage
         {
             using (var pdfLoadedDocument = new PdfLoadedDocument(fileBytes))
             {
-                var numberOfPages = pdfLoadedDocument.Pages.Count;
-                return numberOfPages;
+                return pdfLoadedDocument.Pages.Count;
             }
         }
     }
