@@ -9,7 +9,7 @@ namespace obletec.Pdf.Common
     {
         public static async Task<byte[]> Convert(IHtmlToPdfRequest request)
         {
-            var convert = new RealObjects.PDFreactor.Webservice.Client.PDFreactor();
+            var pdfReactor = new RealObjects.PDFreactor.Webservice.Client.PDFreactor();
 
             var config = new Configuration()
             {
@@ -59,7 +59,7 @@ namespace obletec.Pdf.Common
             var apiKey = request.PDFReactorApiKey;
             var connectionSettings = new ConnectionSettings(url, apiKey);
 
-            return await convert.Convert(config, connectionSettings, CancellationToken.None);
+            return await pdfReactor.Convert(config, connectionSettings, CancellationToken.None);
         }
 
         private static string Base64Decode(string base64EncodedData)

@@ -26,8 +26,8 @@ namespace obletec.Pdf.Common
                 if (_Image2PDFJobOptions == null)
                     throw new ArgumentNullException("PDFtoImageJobOptions");
 
-                ImageToPdf.ImageToPdf com = new ImageToPdf.ImageToPdf();
-                result.File = await com.ConvertImagesToPDFAsync(_Image2PDFJobOptions);
+                ImageToPdf.ImageToPdf imageToPdfConverter = new ImageToPdf.ImageToPdf();
+                result.File = await imageToPdfConverter.ConvertImagesToPDFAsync(_Image2PDFJobOptions);
             }
             catch (Exception ex)
             {

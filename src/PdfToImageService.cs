@@ -26,8 +26,8 @@ namespace obletec.Pdf.Common
                 if (_PDF2ImageJobOptions == null)
                     throw new ArgumentNullException("PDFtoImageJobOptions");
 
-                PdfToImage.PdfToImage com = new PdfToImage.PdfToImage();
-                result.Files = await com.ConvertPDFtoImagesAsync(_PDF2ImageJobOptions).ConfigureAwait(false);
+                PdfToImage.PdfToImage pdfToImageConverter = new PdfToImage.PdfToImage();
+                result.Files = await pdfToImageConverter.ConvertPDFtoImagesAsync(_PDF2ImageJobOptions).ConfigureAwait(false);
             }
             catch (Exception ex)
             {

@@ -37,18 +37,18 @@ namespace obletec.Pdf.Common
                 using (MemoryStream outputStream = new MemoryStream())
                 {
 
-                    var invoicepage = new PdfDocument();
+                    var invoiceDocument = new PdfDocument();
 
                     foreach (PdfPageBase page in document.Pages)
                     {
-                        invoicepage.ImportPage(document, page);
+                        invoiceDocument.ImportPage(document, page);
                     }
 
                     //Save the document to stream.
-                    invoicepage.Save(outputStream);
+                    invoiceDocument.Save(outputStream);
 
                     //Close the documents
-                    invoicepage.Close(true);
+                    invoiceDocument.Close(true);
                     document.Close(true);
 
                     return outputStream.ToArray();
@@ -62,19 +62,19 @@ namespace obletec.Pdf.Common
             {
                 using (MemoryStream outputStream = new MemoryStream())
                 {
-                    var invoicepage = new PdfDocument
+                    var invoiceDocument = new PdfDocument
                     {
                         ZugferdVersion = request.ZugferdVersion,
                         ZugferdConformanceLevel = ZugferdConformanceLevel.Basic
                     };
 
                     foreach (PdfPageBase page in document.Pages)
-                        invoicepage.ImportPage(document, page);
+                        invoiceDocument.ImportPage(document, page);
 
-                    String zugDescription = "ZUGFeRD-invoice.xml";
+                    String zugFileName = "ZUGFeRD-invoice.xml";
                     PdfAttachmentRelationship zugRelationship = PdfAttachmentRelationship.Data;
 
-                    switch (invoicepage.ZugferdVersion)
+                    switch (invoiceDocument.ZugferdVersion)
                     {
 
                         case ZugferdVersion.Version1:
@@ -83,25 +83,25 @@ namespace obletec.Pdf.Common
                             // 1.0:ZUGFeRD-invoice.xml
                             // 1.1: zugferd-invoice.xml
                             // http://www.ferd-net.de/front_content.php?idcat=231&lang=4
-                            invoicepage.ZugferdConformanceLevel = ZugferdConformanceLevel.Basic;
-                            zugDescription = "ZUGFeRD-invoice.xml";
+                            invoiceDocument.ZugferdConformanceLevel = ZugferdConformanceLevel.Basic;
+                            zugFileName = "ZUGFeRD-invoice.xml";
                             zugRelationship = PdfAttachmentRelationship.Data;
                             break;
 
                         case ZugferdVersion.Version11:
-                            zugDescription = "zugferd-invoice.xml";
+                            zugFileName = "zugferd-invoice.xml";
                             zugRelationship = PdfAttachmentRelationship.Data;
-                            invoicepage.ZugferdConformanceLevel = ZugferdConformanceLevel.Basic;
+                            invoiceDocument.ZugferdConformanceLevel = ZugferdConformanceLevel.Basic;
                             break;
 
                         case ZugferdVersion.Version20:
-                            zugDescription = "factur-x.xml";
+                            zugFileName = "factur-x.xml";
                             zugRelationship = PdfAttachmentRelationship.Source;
-                            invoicepage.ZugferdConformanceLevel = ZugferdConformanceLevel.Basic;
+                            invoiceDocument.ZugferdConformanceLevel = ZugferdConformanceLevel.Basic;
                             break;
                     }
 
-                    var attachment = new PdfAttachment(zugDescription, request.ZUGFeRDXml)
+                    var attachment = new PdfAttachment(zugFileName, request.ZUGFeRDXml)
                     {
                         Relationship = zugRelationship,
                         ModificationDate = DateTime.Now,
@@ -109,10 +109,10 @@ namespace obletec.Pdf.Common
                         MimeType = "application/xml"
                     };
 
-                    invoicepage.Attachments.Add(attachment);
+                    invoiceDocument.Attachments.Add(attachment);
 
-                    invoicepage.Save(outputStream);
-                    invoicepage.Close(true);
+                    invoiceDocument.Save(outputStream);
+                    invoiceDocument.Close(true);
 
                     document.Close(true);
 
@@ -173,10 +173,10 @@ namespace obletec.Pdf.Common
             var result = new List<ZugferdValidationItem>();
             byte[] zugferdFile = null;
 
-            var fileExtension = FileStart(request.BasePdf);
-            if (fileExtension.StartsWith("%PDF-"))
+            var fileStart = FileStart(request.BasePdf);
+            if (fileStart.StartsWith("%PDF-"))
                 zugferdFile = ExtractZugferdInvoice(request);
-            else if (fileExtension.StartsWith("<"))
+            else if (fileStart.StartsWith("<"))
                 zugferdFile = request.BasePdf;
 
             if (zugferdFile == null)
