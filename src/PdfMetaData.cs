@@ -92,13 +92,13 @@ namespace obletec.Pdf.Common
         public byte[] GetStreamedMetaData()
         {
             var ms = new MemoryStream();
-            // Close writes the XMP packet into ms and must run before ToArray, or the packet comes
-            // out empty or cut short. MemoryStream.ToArray still works after the stream is closed.
             var info = new System.util.NullValueDictionary<string, string>();
             foreach (DictionaryEntry entry in Info)
             {
                 info[(string)entry.Key] = (string)entry.Value;
             }
+            // Close writes the XMP packet into ms and must run before ToArray, or the packet comes
+            // out empty or cut short. MemoryStream.ToArray still works after the stream is closed.
             new XmpWriter(ms, info).Close();
 
             return ms.ToArray();
