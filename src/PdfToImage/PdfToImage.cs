@@ -29,7 +29,7 @@ namespace obletec.Pdf.Common.PdfToImage
                                     l_lstFiles.Add(new File() { Data = ms.ToArray(), Mime = "image/png" });
                                 }
                             }
-                        };
+                        }
                     }
                     return l_lstFiles;
                 }).ConfigureAwait(false);
