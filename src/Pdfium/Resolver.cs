@@ -9,10 +9,8 @@ namespace obletec.Pdf.Common.Pdfium
             // Needed because of: 
             // '..'.....pdfium.dll geladen werden konnte oder eine Abhängigkeit fehlt. Weitere Informationen finden Sie im Abschnitt "Hilfe und Support".
             // In the cloud and elsewhere alike, the PDFium package puts the library beside the assembly.
-            if (Environment.Is64BitProcess)
-                e.PdfiumFileName = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "runtimes", "win-x64", "native", "pdfium.dll");
-            else
-                e.PdfiumFileName = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "runtimes", "win-x86", "native", "pdfium.dll");
+            var runtime = Environment.Is64BitProcess ? "win-x64" : "win-x86";
+            e.PdfiumFileName = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "runtimes", runtime, "native", "pdfium.dll");
         }
     }
 }
